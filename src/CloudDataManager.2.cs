@@ -1,0 +1,8 @@
+namespace NoahDatabaseCoreCloud
+{
+    using System;
+
+    public partial class CloudDataManager : IDisposable
+    {
+    }
+}

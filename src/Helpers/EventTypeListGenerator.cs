@@ -1,0 +1,43 @@
+using Noah.Cloud.App.Public.Model.Events;
+using NoahDataObjects;
+using System.Runtime.CompilerServices;
+
+namespace NoahDatabaseCoreCloud.Helpers
+{
+    /// <summary>
+    /// Holds the event types subscribed to by default.
+    /// </summary>
+    class EventTypeListGenerator
+    {
+        /// <summary>
+        /// Three defaults: ServerChanges, DataExchangeActionStored and
+        /// DataExchangeActionStoredInSession.
+        /// </summary>
+        static EventSubscriptionType[] _defaultEventTypes = new EventSubscriptionType[3] { EventSubscriptionType.ServerChanges, EventSubscriptionType.DataExchangeActionStored, EventSubscriptionType.DataExchangeActionStoredInSession };
+
+        /// <summary>
+        /// Returns null, not an array built from the default types.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static EventSubscriptionItem[] GenerateDefaultItems()
+        {
+            return null;
+        }
+
+        public static EventSubscriptionType[] DefaultEventTypes
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return _defaultEventTypes;
+            }
+            // The field is static, so assigning here changes the defaults for every caller in the
+            // process.
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                _defaultEventTypes = value;
+            }
+        }
+    }
+}
