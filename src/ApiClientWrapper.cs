@@ -1,19 +1,23 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 
 using log4net;
+using Newtonsoft.Json;
 
 using Noah.Cloud.App.ApiClient;
 using Noah.Cloud.App.Public.Model;
 using Noah.Cloud.App.Public.Model.AdvancedSearch;
 using Noah.Cloud.App.Tools.ApiClient;
 using Noah.Cloud.Common.Public.Model;
+using NoahDatabaseCoreCloud.Helpers;
 
 using static NoahDatabaseCoreCloud.NoahHelper;
 
@@ -999,5 +1003,135 @@ namespace NoahDatabaseCoreCloud
         }
 
         #endregion ManufacturerSetups
+
+        #region Logging
+        /// <summary>
+        /// One logger for the wrapper, under both names its parts use.
+        /// </summary>
+        private static readonly ILog log = LogManager.GetLogger(typeof(ApiClientWrapper));
+        private static ILog Log { get { return log; } }
+
+        /// <summary>
+        /// The response-returning faces of the API client the constructors build.
+        /// </summary>
+        private NoahCloudAppApiClient HttpClient { get { return client; } }
+        private NoahCloudAppApiClient _httpApiClient { get { return client; } }
+
+        /// <summary>
+        /// Runs the call and logs method, request, legacy id, key and elapsed time; a failure is
+        /// logged and rethrown unchanged.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private async Task<TResult> ExecuteWithLoggingAsync<TResult>(Func<Task<TResult>> call, MethodBase method, object request = null, object legacyId = null, object key = null)
+        {
+            var stopWatch = Stopwatch.StartNew();
+            try
+            {
+                var result = await call();
+                if (log.IsDebugEnabled)
+                    log.Debug($"{method?.Name}: request {JsonConvert.SerializeObject(request)}, legacy id {legacyId}, key {key}, {stopWatch.ElapsedMilliseconds} ms");
+                return result;
+            }
+            catch (Exception ex)
+            {
+                log.Error($"{method?.Name} failed after {stopWatch.ElapsedMilliseconds} ms: request {JsonConvert.SerializeObject(request)}, legacy id {legacyId}, key {key} - {ex.GetType()}, {ex.GetCombinedMessages()}", ex);
+                throw;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private async Task ExecuteWithLoggingAsync(Func<Task> call, MethodBase method, object request = null, object legacyId = null, object key = null)
+        {
+            await ExecuteWithLoggingAsync(async () => { await call(); return true; }, method, request, legacyId, key);
+        }
+
+        /// <summary>
+        /// As ExecuteWithLoggingAsync; when the call answers with the entity tag and the entity,
+        /// the tag is logged too.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private async Task<TResult> ExecuteWithTagsAsync<TResult>(Func<Task<TResult>> call, MethodBase method, object request = null, object legacyId = null, object key = null)
+        {
+            var result = await ExecuteWithLoggingAsync(call, method, request, legacyId, key);
+            if (result is ITuple tagged)
+                log.Debug($"{method?.Name}: ETag {tagged[0]}");
+            return result;
+        }
+
+        private CancellationToken GetCancellationToken()
+        {
+            return CancellationToken.None;
+        }
+
+        /// <summary>
+        /// Starts the timing of one call.
+        /// </summary>
+        private void getApiCallMetrics(out Stopwatch stopWatch, out DateTime startDT, out long apiCallStartTSFromAppStartMilliSec)
+        {
+            startDT = DateTime.Now;
+            apiCallStartTSFromAppStartMilliSec = (long)(startDT - Process.GetCurrentProcess().StartTime).TotalMilliseconds;
+            stopWatch = Stopwatch.StartNew();
+        }
+
+        /// <summary>
+        /// Ends the timing of one call and writes it to the performance log.
+        /// </summary>
+        private void logAPiCallMetrics(Stopwatch stopWatch, long apiCallStartTSFromAppStartMilliSec, string cid, System.Net.Http.Headers.HttpResponseHeaders headers, System.Net.HttpStatusCode statusCode, string apiName)
+        {
+            stopWatch.Stop();
+            CloudPerformanceLogger.Log.Info($"{apiName};{cid};{(int)statusCode};{apiCallStartTSFromAppStartMilliSec};{stopWatch.ElapsedMilliseconds}");
+        }
+
+        /// <summary>
+        /// Logs the timing of one call.
+        /// </summary>
+        private void T<TResult>(HttpResult<TResult> result, string apiName, Stopwatch sw)
+        {
+            CloudPerformanceLogger.Log.Info($"{apiName};{(int)result.StatusCode};{sw.ElapsedMilliseconds}");
+        }
+
+        /// <summary>
+        /// Logs the timing of one call, then throws the API exception when its status is not a
+        /// success.
+        /// </summary>
+        private HttpResult<TResult> S<TResult>(HttpResult<TResult> result, string apiName, Stopwatch sw)
+        {
+            T(result, apiName, sw);
+            if ((int)result.StatusCode < 200 || (int)result.StatusCode > 299)
+                throw new ApiException($"HTTP {(int)result.StatusCode}: {apiName} failed.", (int)result.StatusCode, null);
+            return result;
+        }
+        #endregion Logging
+
+        #region Current User
+        internal UserAccount CurrentUserAccount { get; private set; }
+        internal UserRole CurrentUserRole { get; private set; }
+
+        /// <summary>
+        /// Loads the current user's account and role and keeps them; a failure is only logged.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ReadUserRolesForCurrentUserFromCloudAPI()
+        {
+            try
+            {
+                CurrentUserAccount = Task.Run(() => UserAccountsGetSelfAsync()).GetAwaiter().GetResult();
+                CurrentUserRole = Task.Run(() => UserRoleGetByNoahRoleIdAsync(CurrentUserAccount.RoleId)).GetAwaiter().GetResult();
+            }
+            catch (Exception ex)
+            {
+                log.Error($"Failed to read the current user's role! - {ex.GetType()}, {ex.GetCombinedMessages()}", ex);
+            }
+        }
+
+        /// <summary>
+        /// One page (1-based) of the complete user accounts.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal async Task<PagedCollectionOfCompleteUserAccount> GetUsersAsync(int page, int pageSize)
+        {
+            return await CompleteUserAccountsGetPagedAsync((page - 1) * pageSize, pageSize);
+        }
+        #endregion Current User
     }
 }

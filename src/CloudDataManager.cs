@@ -23,6 +23,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
+using AppSetting = Noah.Cloud.Common.Public.Model.AppSetting;
 namespace NoahDatabaseCoreCloud
 {
     /// <summary>
@@ -32,11 +33,11 @@ namespace NoahDatabaseCoreCloud
     public partial class CloudDataManager : IDisposable
     {
         internal EventOriginCache EventOriginCache { get { return TransportCache.EventOriginCache; } }
-        internal PatientLegacyIds PatientLegacyIdsCache { get { return TransportCache.PatientLegacyIdsCache; } }
-        internal SessionLegacyIds SessionLegacyIdsCache { get { return TransportCache.SessionLegacyIdsCache; } }
-        internal ActionLegacyIds ActionLegacyIdsCache { get { return TransportCache.ActionLegacyIdsCache; } }
-        internal Users UsersCache { get { return TransportCache.UsersCache; } }
-        internal PatientCache PatientCache { get { return TransportCache.PatientCache; } }
+        internal PatientLegacyIds PatientLegacyIdsCache { get { return TransportCache.PatientLegacyIds; } }
+        internal SessionLegacyIds SessionLegacyIdsCache { get { return TransportCache.SessionLegacyIds; } }
+        internal ActionLegacyIds ActionLegacyIdsCache { get { return TransportCache.ActionLegacyIds; } }
+        internal Users UsersCache { get { return TransportCache.Users; } }
+        internal PatientCache PatientCache { get { return TransportCache.Patient; } }
         internal NoahCloudCfgDatabaseAccesslayer CfgDatabaseAccesslayer { get { return PingClient.WebApiAccessor.CfgDatabaseAccesslayer; } }
 
         internal Guid TenantId { get { return PingClient.WebApiAccessor.CfgDatabaseAccesslayer.TenantId; } }
@@ -84,10 +85,18 @@ namespace NoahDatabaseCoreCloud
 
         public void Dispose()
         {
+            Dispose(true);
+            GC.SuppressFinalize(this);
         }
 
         protected virtual void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                TransportCache?.Dispose();
+                if (Current == this)
+                    Current = null;
+            }
         }
 
         #region Events
@@ -198,7 +207,7 @@ namespace NoahDatabaseCoreCloud
             // The cloud write is wrapped so that, on failure, the second delegate runs; only int
             // values are written to the local cache that way, and other types are not cached
             // locally.
-            await LogOffUntilOnlineAsync($"{nameof(PutAllAppSettingsAsync)}: {key}", 20, async () =>
+            await LogOffUntilOnlineAsync($"{nameof(SetGlobalClientSettingsAsync)}: {key}", 20, async () =>
             {
                 await PatientCmAccess.SetAppSettingAsync(new AppSetting()
                 {
@@ -260,7 +269,7 @@ namespace NoahDatabaseCoreCloud
                     context,
                     name,
                     pm,
-                    new[] { typeof(Model.Patient).Name,
+                    new[] { typeof(Noah.Cloud.App.Public.Model.Patient).Name,
                     typeof(PatientMetadatasController).Name,
                     typeof(PatientRelatedController).Name });
         }

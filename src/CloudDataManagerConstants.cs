@@ -55,4 +55,11 @@ namespace NoahDatabaseCoreCloud
         public string Context = "Patient_data_WSI";
         public PatientMetadataWSINames Names = new PatientMetadataWSINames();
     }
+    class PatientMetadataWSINames
+    {
+        /// <summary>
+        /// The name the back-end-system patient id is stored under.
+        /// </summary>
+        public string BackEndSystemPatientId = "BackEndSystemPatientId";
+    }
 }

@@ -11,11 +11,15 @@ namespace NoahDatabaseCoreCloud.Helpers
     class SwaggerToNoahHttpExceptionConverter
     {
         /// <summary>
-        /// Has an empty body, so nothing is thrown.
+        /// An API exception is thrown as a NoahHttpException with its status and message; any
+        /// other exception is rethrown as it is.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void ConvertAndThrow(Exception ex)
         {
+            if (ex is ApiException apiEx)
+                throw new NoahHttpException(apiEx.StatusCode, apiEx.Message);
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex).Throw();
         }
     }
 }

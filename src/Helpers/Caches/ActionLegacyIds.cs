@@ -32,7 +32,7 @@ namespace NoahDatabaseCoreCloud.Helpers.Caches
             {
                 // The response ID is wider than int and is cast down; values past int range wrap
                 // instead of failing.
-                var a = await client.Instance.GetActionsAsync(client.Username, id: legacyId);
+                var a = await client.ActionGetByLegacyActionIdAsync(legacyId, null);
                 // Both maps are keyed from the response ID, which may differ from the requested
                 // legacyId.
                 ids.TryAdd(a.Guid, (int)a.ID.Value);
@@ -50,7 +50,7 @@ namespace NoahDatabaseCoreCloud.Helpers.Caches
             {
                 // ID is nullable; an action without one throws on .Value before anything is
                 // cached.
-                var a = await client.Instance.GetActionsAsync(client.Username, guid: guid.ToString());
+                var a = await client.GetActionAsync(guid);
                 guids.TryAdd((int)a.ID.Value, guid);
                 ids.TryAdd(guid, (int)a.ID.Value);
                 return (int)a.ID.Value;

@@ -29,10 +29,30 @@ namespace NoahDatabaseCoreCloud.Helpers.Caches
 
         public CacheManager()
         {
+            cache = new System.Runtime.Caching.MemoryCache(nameof(CacheManager));
+            _manufacturerCodes = new ManufacturerCodes();
+            _patientLegacyIds = new PatientLegacyIds();
+            _sessionLegacyIds = new SessionLegacyIds();
+            _actionLegacyIds = new ActionLegacyIds();
+            _patientCategoryLegacyIds = new PatientCategoryLegacyIds();
+            _users = new Users();
+            _patients = new PatientCache();
+            // Deleted patients and event origins share the one MemoryCache.
+            _deletedPatients = new DeletedPatients(cache);
+            _eventOriginCache = new EventOriginCache(cache);
         }
 
         internal void Clear()
         {
+            _manufacturerCodes.Clear();
+            _patientLegacyIds.Clear();
+            _sessionLegacyIds.Clear();
+            _actionLegacyIds.Clear();
+            _patientCategoryLegacyIds.Clear();
+            _users.Clear();
+            _patients.Clear();
+            _deletedPatients.Clear();
+            _eventOriginCache.Clear();
         }
 
         internal ManufacturerCodes ManufacturerCodes { get { return _manufacturerCodes; } }
@@ -47,6 +67,8 @@ namespace NoahDatabaseCoreCloud.Helpers.Caches
 
         public void Dispose()
         {
+            Dispose(true);
+            GC.SuppressFinalize(this);
         }
 
         /// <summary>
@@ -55,6 +77,11 @@ namespace NoahDatabaseCoreCloud.Helpers.Caches
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
+            if (disposed)
+                return;
+            if (disposing)
+                cache.Dispose();
+            disposed = true;
         }
     }
 }

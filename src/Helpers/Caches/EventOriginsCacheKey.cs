@@ -16,6 +16,11 @@ namespace NoahDatabaseCoreCloud.Helpers.Caches
         private EventOriginsCacheKey(String value) { Value = value; }
 
         /// <summary>
+        /// The string form is the key's Value; EventOriginCache keys its entries by it.
+        /// </summary>
+        public override string ToString() { return Value; }
+
+        /// <summary>
         /// Each "_skip" key is a separate string from its plain counterpart, so a lookup on one
         /// never matches the other.
         /// </summary>

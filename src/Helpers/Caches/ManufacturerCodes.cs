@@ -34,7 +34,7 @@ namespace NoahDatabaseCoreCloud.Helpers.Caches
             // it, and TryAdd keeps whichever result lands first.
             if (!guids.TryGetValue(code, out guid))
             {
-                var m = await client.Instance.GetManufacturerAsync(client.Username, code);
+                var m = await client.ManufacturersGetByCodeAsync(code);
                 // Both directions are filled from the one response, so a later reverse lookup
                 // needs no request.
                 codes.TryAdd(m.Guid, code);
@@ -50,9 +50,8 @@ namespace NoahDatabaseCoreCloud.Helpers.Caches
             int code;
             if (!codes.TryGetValue(guid, out code))
             {
-                // Lookup by Guid goes through the same endpoint with the code left null and the
-                // Guid passed as a string.
-                var mf = await client.Instance.GetManufacturerAsync(client.Username, null, guid.ToString());
+                // Lookup by Guid goes through the wrapper's own by-id call.
+                var mf = await client.ManufacturersGetByIdAsync(guid);
                 guids.TryAdd(mf.ManufacturerNumber, guid);
                 codes.TryAdd(guid, mf.ManufacturerNumber);
                 return mf.ManufacturerNumber;

@@ -34,7 +34,7 @@ namespace NoahDatabaseCoreCloud.Helpers.Caches
             {
                 // There is no lookup by legacy id, so all categories are fetched and filtered
                 // locally; the cost grows with the category count.
-                var cc = from pc in client.Instance.GetPatientCategories(client.Username, null, null)
+                var cc = from pc in (await client.PatientCategoriesGetPagedAsync(0, int.MaxValue)).Data
                          where pc.FieldTech_ID == legacyId
                          select pc;
                 var c = cc.FirstOrDefault();
@@ -56,7 +56,7 @@ namespace NoahDatabaseCoreCloud.Helpers.Caches
             int legacyId;
             if (!ids.TryGetValue(guid, out legacyId))
             {
-                var c = await client.Instance.GetPatientCategoryAsync(client.Username, null, guid: guid.ToString());
+                var c = await client.PatientCategoriesGetByIdAsync(guid);
                 // FieldTech_ID is nullable; a category without one throws on .Value and nothing is
                 // cached.
                 guids.TryAdd(c.Item2.FieldTech_ID.Value, guid);

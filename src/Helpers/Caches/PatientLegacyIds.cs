@@ -31,9 +31,9 @@ namespace NoahDatabaseCoreCloud.Helpers.Caches
             Guid guid;
             if (!guids.TryGetValue(legacyId, out guid))
             {
-                // Fetches the patient without full details; only the Guid and RepAnonID are
-                // needed.
-                var p = await client.Instance.GetPatientAsync(client.Username, full: false, repAnonID: legacyId);
+                // Fetches the patient by its legacy id through the wrapper; only the Guid and
+                // RepAnonID are used.
+                var p = await client.PatientsGetByLegacyIdAsync(legacyId, null);
                 // The cached id comes from the response, not from the argument, so both maps use
                 // the id the service reports.
                 ids.TryAdd(p.Item2.Guid, p.Item2.RepAnonID.Value);
@@ -49,7 +49,7 @@ namespace NoahDatabaseCoreCloud.Helpers.Caches
             int legacyId;
             if(!ids.TryGetValue(guid, out legacyId))
             {
-                var p = await client.Instance.GetPatientAsync(client.Username, full: false, guid: guid.ToString());
+                var p = await client.PatientsGetByIdAsync(guid, null);
                 // RepAnonID is nullable; a patient without one throws here and no mapping is
                 // stored.
                 guids.TryAdd(p.Item2.RepAnonID.Value, guid);

@@ -36,7 +36,7 @@ namespace NoahDatabaseCoreCloud.Helpers.Caches
             {
                 // Both maps are filled from the returned session, whose ID must be non-null or
                 // .Value throws.
-                var s = await client.Instance.GetSessionsAsync(client.Username, id: legacyId);
+                var s = await client.PatientSessionsGetByLegacySessionIdOnlyAsync(legacyId);
                 ids.TryAdd(s.Guid, s.ID.Value);
                 guids.TryAdd(s.ID.Value, s.Guid);
                 return s.Guid;

@@ -13,12 +13,40 @@ namespace NoahDatabaseCoreCloud.Helpers.Caches
         /// Account data returned by the last successful sign-in, reused until ExpiresAt instead of
         /// signing in again.
         /// </summary>
-        public CompleteUserAccount SrcUser;
+        public CompleteUserAccount UserAccount;
         public DateTime ExpiresAt;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public UserCacheItem()
         {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public UserCacheItem(CompleteUserAccount userAccount, bool expired)
+        {
+            UserAccount = userAccount;
+            ExpiresAt = expired ? DateTime.MinValue : DateTime.MaxValue;
+        }
+
+        /// <summary>
+        /// The Guid of the cached account.
+        /// </summary>
+        public Guid Guid
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return UserAccount.Guid; }
+        }
+
+        public bool Expired
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return ExpiresAt <= DateTime.Now; }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Expire()
+        {
+            ExpiresAt = DateTime.Now;
         }
     }
 }
