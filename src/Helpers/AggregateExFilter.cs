@@ -1,6 +1,9 @@
 using Noah.Cloud.App.ApiClient;
 using NoahDataObjects;
 using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
 using System.Runtime.CompilerServices;
 
 namespace NoahDatabaseCoreCloud.Helpers
@@ -11,27 +14,34 @@ namespace NoahDatabaseCoreCloud.Helpers
     internal class AggregateExFilter
     {
         /// <summary>
-        /// Returns null for every input, so callers cannot tell a match from no match.
+        /// The NoahHttpException the exception is or its AggregateException holds, else null.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static Exception NoahHttpExFilter(Exception ex)
         {
-            return null;
+            return Filter<NoahHttpException>(ex);
         }
 
         /// <summary>
-        /// Returns null whatever exception is given.
+        /// The KeyNotFoundException the exception is or its AggregateException holds, else null.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static Exception KeyNotFoundExFilter(Exception ex)
         {
-            return null;
+            return Filter<KeyNotFoundException>(ex);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static Exception DuplicateNameExFilter(Exception ex)
         {
-            return null;
+            return Filter<DuplicateNameException>(ex);
+        }
+
+        private static Exception Filter<T>(Exception ex) where T : Exception
+        {
+            if (ex is T)
+                return ex;
+            return (ex as AggregateException)?.Flatten().InnerExceptions.OfType<T>().FirstOrDefault();
         }
     }
 }

@@ -1,5 +1,6 @@
 using Noah.Cloud.App.Public.Model.Events;
 using NoahDataObjects;
+using System.Linq;
 using System.Runtime.CompilerServices;
 
 namespace NoahDatabaseCoreCloud.Helpers
@@ -16,12 +17,12 @@ namespace NoahDatabaseCoreCloud.Helpers
         static EventSubscriptionType[] _defaultEventTypes = new EventSubscriptionType[3] { EventSubscriptionType.ServerChanges, EventSubscriptionType.DataExchangeActionStored, EventSubscriptionType.DataExchangeActionStoredInSession };
 
         /// <summary>
-        /// Returns null, not an array built from the default types.
+        /// One item per default event type.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static EventSubscriptionItem[] GenerateDefaultItems()
         {
-            return null;
+            return DefaultEventTypes.Select(t => new EventSubscriptionItem { EventType = t }).ToArray();
         }
 
         public static EventSubscriptionType[] DefaultEventTypes

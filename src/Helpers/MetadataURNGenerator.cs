@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.CompilerServices;
 
 namespace NoahDatabaseCoreCloud.Helpers
@@ -5,12 +6,13 @@ namespace NoahDatabaseCoreCloud.Helpers
     static class MetadataURNGenerator
     {
         /// <summary>
-        /// Returns null for any type, context and name.
+        /// The URN of a metadata entry: its type, context and name, each escaped, e.g.
+        /// "urn:tenant:Preferences:Auto%20patient%20numbering".
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string Generate(string metadataType, string context, string name)
         {
-            return null;
+            return $"urn:{Uri.EscapeDataString(metadataType)}:{Uri.EscapeDataString(context)}:{Uri.EscapeDataString(name)}";
         }
     }
 }

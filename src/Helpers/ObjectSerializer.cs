@@ -1,5 +1,9 @@
+using Newtonsoft.Json;
 using NoahDataObjects;
+using System;
+using System.IO;
 using System.Runtime.CompilerServices;
+using System.Text;
 using System.Xml.Linq;
 
 namespace NoahDatabaseCoreCloud.Helpers
@@ -10,42 +14,46 @@ namespace NoahDatabaseCoreCloud.Helpers
     class ObjectSerializer
     {
         /// <summary>
-        /// Returns null for any input.
+        /// The serializer keeps each object's type, so StringToObject gives back the type that
+        /// ObjectToString was given.
         /// </summary>
+        private static readonly JsonSerializerSettings typedSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All };
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string ConvertToBase64String(byte[] bytes)
         {
-            return null;
+            return Convert.ToBase64String(bytes);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static byte[] ConvertFromBase64String(string base64String)
         {
-            return null;
+            return Convert.FromBase64String(base64String);
         }
 
         /// <summary>
-        /// Returns null whatever string is given.
+        /// The object that ObjectToString wrote into the Base64 string.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object StringToObject(string base64String)
         {
-            return null;
+            return JsonConvert.DeserializeObject(Encoding.UTF8.GetString(ConvertFromBase64String(base64String)), typedSettings);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string ObjectToString(object obj)
         {
-            return null;
+            return ConvertToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(obj, typedSettings)));
         }
 
         /// <summary>
-        /// Returns null, not a parsed document.
+        /// The XML document the bytes hold.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static XDocument ConvertBytesToXML(byte[] data)
         {
-            return null;
+            using (var stream = new MemoryStream(data))
+                return XDocument.Load(stream);
         }
     }
 }
