@@ -1098,7 +1098,7 @@ namespace NoahDatabaseCoreCloud
         {
             T(result, apiName, sw);
             if ((int)result.StatusCode < 200 || (int)result.StatusCode > 299)
-                throw new ApiException($"HTTP {(int)result.StatusCode}: {apiName} failed.", (int)result.StatusCode, null);
+                throw new ApiException($"{apiName} failed.", (int)result.StatusCode, null);
             return result;
         }
         #endregion Logging

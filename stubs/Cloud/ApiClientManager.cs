@@ -72,9 +72,13 @@ namespace Noah.Cloud.App.ApiClient
         public async Task<ApiResult<ActionPreview>> UpdateActionPreviewLegacyAsync(int legacyActionId, UpdatePreviewLegacyRequest request, string x_Correlation_ID = null)
             => ApiClientManager.Ok(await app.ActionPreviewPutUpdateLegacyAsync(legacyActionId, request, x_Correlation_ID));
 
-        /// <summary>Updates an action; the eTag (sent without quotes) must be the row's current one when given, else 412.</summary>
+        /// <summary>Updates an action; the client puts the eTag in quotes itself, so when given it must be the row's current tag without them, else 412.</summary>
         public async Task<ApiResult<Action>> UpdateActionLegacyAsync(int legacyActionId, UpdateActionLegacyRequest request, string eTag, string x_Correlation_ID = null)
-            => ApiClientManager.Ok(await app.ActionPutUpdateLegacyAsync(legacyActionId, request, eTag, x_Correlation_ID));
+        {
+            if (eTag != null && "\"" + eTag + "\"" != Cloud.Actions.ETag(CloudRows.ActionByLegacyId(legacyActionId)))
+                throw ApiException.PreconditionFailed(nameof(Action), legacyActionId);
+            return ApiClientManager.Ok(await app.ActionPutUpdateLegacyAsync(legacyActionId, request, null, x_Correlation_ID));
+        }
 
         public async Task<ApiResult<ActionPreview>> DeleteActionPreviewLegacyAsync(int legacyActionId, string x_Correlation_ID = null)
         {

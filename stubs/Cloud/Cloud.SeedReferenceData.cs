@@ -1,4 +1,4 @@
-// Stand-in for the reference data a real cloud tenant already holds: manufacturers, data types, patient groups, user roles and the signed-in user.
+// Stand-in for the reference data a real cloud tenant already holds: manufacturers, data types, patient groups, a connected app, user roles and the signed-in user (a member of the first group).
 using System;
 using Noah.Cloud.App.Public.Model;
 using Noah.Cloud.App.Tools.Public.Model;
@@ -28,12 +28,19 @@ namespace Noah.Cloud.App.ApiClient
             foreach (NoahRoleId role in Enum.GetValues(typeof(NoahRoleId)))
                 UserRoles.Add(new UserRole { Guid = Guid.NewGuid(), NoahRoleId = role, Name = role.ToString() });
 
+            ConnectedApps.Add(new ConnectedApp
+            {
+                AppInstanceId = Guid.NewGuid(), AppVersion = "4.12.0.0", SessionId = Guid.NewGuid(), SessionExpiresAt = new DateTime(2030, 1, 1),
+                PatientName = "Front desk", PatientID = "FD-1", LastAccess = new DateTime(2025, 6, 1)
+            });
+
             UserAccounts.UseId(1);
             UserAccounts.Add(new CompleteUserAccount
             {
                 Guid = SignedInUserGuid, LegacyId = 1, Initials = "ADM", FirstName = "Clinic", LastName = "Administrator",
                 Email = "admin@clinic.example", RoleId = NoahRoleId.Administrator
             });
+            PatientGroupUsers.Add(new UserAccountPatientGroup { PatientGroupGuid = PatientGroups.All()[0].Guid.Guid, UserAccountGuid = SignedInUserGuid });
         }
     }
 }

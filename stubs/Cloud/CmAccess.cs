@@ -72,6 +72,8 @@ namespace Noah.Cloud.App.ApiClient.Api
 
         public static async Task<AppSetting> SetAppSettingAsync(AppSetting setting)
         {
+            if (string.IsNullOrWhiteSpace(setting.Name))
+                throw ApiException.BadRequest("An app setting needs a name");
             var row = new AppSetting { Category = setting.Category, Name = setting.Name, Value = setting.Value, KeyFilters = setting.KeyFilters };
             if (!Cloud.AppSettings.Replace(a => a.Category == setting.Category && a.Name == setting.Name, row))
                 Cloud.AppSettings.Add(row);

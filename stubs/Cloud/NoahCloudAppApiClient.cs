@@ -279,8 +279,15 @@ namespace Noah.Cloud.App.ApiClient
         #endregion Actions
 
         #region ActionPreviews
+        /// <summary>The preview of the action; 404 naming the action when there is no such action, naming the preview when the action has none.</summary>
         public async Task<ActionPreview> ActionPreviewGetByLegacyIdAsync(int legacyactionId)
-            => Cloud.ActionPreviews.Find(x => x.LegacyActionId == legacyactionId) ?? throw ApiException.NotFound(nameof(ActionPreview), legacyactionId);
+        {
+            var preview = Cloud.ActionPreviews.Find(x => x.LegacyActionId == legacyactionId);
+            if (preview != null)
+                return preview;
+            CloudRows.ActionByLegacyId(legacyactionId);
+            throw ApiException.NotFound(nameof(ActionPreview), legacyactionId);
+        }
 
         public async Task<ActionPreview> ActionPreviewGetByIdAsync(Guid actionId)
             => Cloud.ActionPreviews.Find(x => x.ActionGuid == actionId) ?? throw ApiException.NotFound(nameof(ActionPreview), actionId);
@@ -316,7 +323,9 @@ namespace Noah.Cloud.App.ApiClient
 
         public async Task<PagedCollectionOfActionPreviewInfo> ActionPreviewInfosGetPagedAsync(IEnumerable<int> legacyIds, int skip, int take)
         {
-            var actions = legacyIds == null ? Cloud.Actions.All() : legacyIds.Distinct().Select(id => Cloud.Actions.Find(a => a.ID == id)).Where(a => a != null).ToList();
+            // An empty id list reaches the service as no filter at all, as a missing one does.
+            var ids = legacyIds?.Distinct().ToList();
+            var actions = ids == null || ids.Count == 0 ? Cloud.Actions.All() : ids.Select(id => Cloud.Actions.Find(a => a.ID == id)).Where(a => a != null).ToList();
             var infos = actions.Select(a =>
             {
                 var p = Cloud.ActionPreviews.Find(x => x.ActionGuid == a.Guid);
