@@ -49,6 +49,10 @@ namespace NoahDatabaseCoreCloud
         /// Names the integration context by its short name as it stands.
         /// </summary>
         public static PatientMetadataWSI WSI = new PatientMetadataWSI();
+        /// <summary>
+        /// The context the patient comments are kept in, one entry per comment.
+        /// </summary>
+        public static PatientMetadataComments Comments = new PatientMetadataComments();
     }
     class PatientMetadataWSI
     {
@@ -61,5 +65,9 @@ namespace NoahDatabaseCoreCloud
         /// The name the back-end-system patient id is stored under.
         /// </summary>
         public string BackEndSystemPatientId = "BackEndSystemPatientId";
+    }
+    class PatientMetadataComments
+    {
+        public string Context = "Patient_comments";
     }
 }

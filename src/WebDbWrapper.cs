@@ -5,6 +5,8 @@ using NoahDatabaseCoreCloud.Model;
 using NoahDataObjects;
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using PRIVEVEX.Noah.NoahDataInterfaces;
 using PRIVEVEX.Noah.Cloud.Common.Public.Model;
@@ -14,9 +16,9 @@ using Noah.Cloud.App.Tools.Public.Model;
 namespace NoahDatabaseCoreCloud
 {
     /// <summary>
-    /// Adapter that serves the web-integration callback interface; every member shown here is an
-    /// empty body or returns a fixed default, so callers get null, 0 or true without any data being
-    /// read or written.
+    /// Adapter that serves the web-integration callback interface: each callback runs one call of
+    /// the data manager. A not-found answer gives the callback's "nothing" value (null, 0 or an
+    /// empty array); any other error reaches the caller as a NoahHttpException.
     /// </summary>
     public class WebDbWrapper : NoahWebIntegration.IWebDatabaseCallback, IDisposable
     {
@@ -28,17 +30,59 @@ namespace NoahDatabaseCoreCloud
         private readonly bool isInitializing = false;
 
         /// <summary>
-        /// The client id and secret are accepted but not stored; the body leaves m_DataManager at
-        /// null.
+        /// Keeps the data manager; the client id and secret are not stored.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public WebDbWrapper(CloudDataManager dbm, string clientId, string clientSecret)
         {
+            m_DataManager = dbm;
         }
 
+        /// <summary>
+        /// The wrapper owns nothing: the data manager is disposed by whoever created it.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Dispose()
         {
+        }
+
+        /// <summary>
+        /// Runs one data manager call; a not-found answer gives notFound, any other error is thrown
+        /// as a NoahHttpException.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private T Run<T>(Func<Task<T>> call, T notFound)
+        {
+            try
+            {
+                return Task.Run(call).Result;
+            }
+            catch (AggregateException ex)
+            {
+                var error = AggregateExFilter.NoahHttpExFilter(ex) ?? ex.Flatten().InnerException;
+                if (error is NoahHttpException { StatusCode: 404 } || error is ApiException { StatusCode: 404 } || error is Noah.Cloud.App.ApiClient.Api.ApiException { ErrorCode: 404 })
+                    return notFound;
+                SwaggerToNoahHttpExceptionConverter.ConvertAndThrow(error);
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Runs one data manager call that answers nothing; every error, a not-found one too, is
+        /// thrown as a NoahHttpException.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void Run(Func<Task> call)
+        {
+            try
+            {
+                Task.Run(call).Wait();
+            }
+            catch (AggregateException ex)
+            {
+                SwaggerToNoahHttpExceptionConverter.ConvertAndThrow(AggregateExFilter.NoahHttpExFilter(ex) ?? ex.Flatten().InnerException);
+                throw;
+            }
         }
 
         #region HIPAA Log Recording
@@ -46,243 +90,213 @@ namespace NoahDatabaseCoreCloud
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void HIPAALogAddRec(HIPAALogRec hlr)
         {
+            Run(() => m_DataManager.HIPAALogAddRecAsync(hlr));
         }
 
         #endregion
 
-        /// <summary>
-        /// Has an empty body, so the patient, actions and data passed in have no effect.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void InformNoahCloudOnChangeInBackendSystem(int inboxId, NoahSystemCS_SharedLib.Noah4Patient noah4Patient, List<NoahSystemCS_SharedLib.Noah4Action> actions, byte[] data)
         {
+            Run(() => m_DataManager.InformNoahCloudOnChangeInBackendSystemAsync(inboxId, noah4Patient, actions, data));
         }
 
-        /// <summary>
-        /// Returns null for every id, so callers must treat null as "no patient".
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public NoahSystemCS_SharedLib.Noah4Patient GetNoah4Patient(int PatientID)
         {
-            return null;
+            return Run(() => m_DataManager.GetNoah4PatientAsync(PatientID), null);
         }
 
-        /// <summary>
-        /// Returns null rather than an empty array; callers that iterate must check for null first.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public NoahSystemCS_SharedLib.Noah4Session[] GetNoah4SessionsForPatient(int PatientID)
         {
-            return null;
+            return Run(() => m_DataManager.GetNoah4SessionsForPatientAsync(PatientID), new NoahSystemCS_SharedLib.Noah4Session[0]);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public NoahSystemCS_SharedLib.Noah4Action[] GetNoah4ActionsForSession(int SessionID)
         {
-            return null;
+            return Run(() => m_DataManager.GetNoah4ActionsForSessionAsync(SessionID), new NoahSystemCS_SharedLib.Noah4Action[0]);
         }
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public NoahSystemCS_SharedLib.Noah4Action GetNoah4ActionFromID(int actionid)
         {
-            return null;
+            return Run(() => m_DataManager.GetNoah4ActionFromIDAsync(actionid), null);
         }
 
 
-        /// <summary>
-        /// Returns null rather than an empty array, even for an action with no references.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int[] GetActionRefsForAction(int actionid)
         {
-            return null;
+            return Run(() => m_DataManager.GetActionRefsForActionAsync(actionid), new int[0]);
         }
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public NoahSystemCS_SharedLib.Noah4PatientModuleSetupData[] GetPatientModuleSetupData(int PatientID)
         {
-            return null;
+            return Run(() => m_DataManager.GetPatientModuleSetupDataAsync(PatientID), new NoahSystemCS_SharedLib.Noah4PatientModuleSetupData[0]);
         }
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public NoahSystemCS_SharedLib.Noah4PatientIdentification[] GetPatientIdentifications(int PatientID)
         {
-            return null;
+            return Run(() => m_DataManager.GetPatientIdentificationsAsync(PatientID), new NoahSystemCS_SharedLib.Noah4PatientIdentification[0]);
         }
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public NoahSystemCS_SharedLib.Noah4PatientComment[] GetPatientComments(int PatientID)
         {
-            return null;
+            return Run(() => m_DataManager.GetPatientCommentsAsync(PatientID), new NoahSystemCS_SharedLib.Noah4PatientComment[0]);
         }
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public NoahSystemCS_SharedLib.Noah4User GetUser(int userID)
         {
-            return null;
+            return Run(() => m_DataManager.GetUserAsync(userID), null);
         }
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public NoahSystemCS_SharedLib.Noah4User[] GetUsers()
         {
-            return null;
+            return Run(() => m_DataManager.GetUsersAsync(), new NoahSystemCS_SharedLib.Noah4User[0]);
         }
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void PutUser(NoahSystemCS_SharedLib.Noah4User user)
         {
+            Run(() => m_DataManager.PutUserAsync(user));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void PutActionRefsForAction(int actionId, int[] refActionIds)
         {
+            Run(() => m_DataManager.PutActionRefsForActionAsync(actionId, refActionIds));
         }
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void DeletePatient(int patientId)
         {
+            Run(() => m_DataManager.DeletePatientAsync(patientId));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void PutPatientModuleSetupData(NoahSystemCS_SharedLib.Noah4PatientModuleSetupData noah4PatientModuleSetupData)
         {
+            Run(() => m_DataManager.PutPatientModuleSetupDataAsync(noah4PatientModuleSetupData));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void PutPatientComment(NoahSystemCS_SharedLib.Noah4PatientComment noah4PatientComment)
         {
+            Run(() => m_DataManager.PutPatientCommentAsync(noah4PatientComment));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void PutPatientIdentification(NoahSystemCS_SharedLib.Noah4PatientIdentification noah4PatientIdentification)
         {
+            Run(() => m_DataManager.PutPatientIdentificationAsync(noah4PatientIdentification));
         }
 
-        /// <summary>
-        /// Returns null regardless of the date range, type codes or patient ids given.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Dictionary<int, List<int>> WSIBesQuery(DateTime? startDate, DateTime? endDate, int[] dataTypeCodes, string[] backendSystemPatientId)
         {
-            return null;
+            return Run(() => m_DataManager.WSIBesQueryAsync(startDate, endDate, dataTypeCodes, backendSystemPatientId), new Dictionary<int, List<int>>());
         }
-        /// <summary>
-        /// Returns 0 for any pair of ids.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int UpdatePatientId(string oldBesPid, string besPid)
         {
-            return 0;
+            return Run(() => m_DataManager.UpdatePatientIdAsync(oldBesPid, besPid), 0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int UpdatePatientIdBackEndSystemPatientId(int patientId, string besPid)
         {
-            return 0;
+            return Run(() => m_DataManager.UpdatePatientIdBackEndSystemPatientIdAsync(patientId, besPid), 0);
         }
 
 
-        /// <summary>
-        /// Returns 0 whatever patient is passed.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int PutNoah4Patient(NoahSystemCS_SharedLib.Noah4Patient patient)
         {
-            return 0;
+            return Run(() => m_DataManager.PutNoah4PatientAsync(patient), 0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetUserIdFromUserInitials(string initials)
         {
-            return 0;
+            return Run(() => m_DataManager.GetUserIdFromUserInitialsAsync(initials), 0);
         }
 
 
 
-        /// <summary>
-        /// Returns null, not the action that was passed in.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public NoahSystemCS_SharedLib.Noah4Action PutNoah4Action(NoahSystemCS_SharedLib.Noah4Action action)
         {
-            return null;
+            return Run(() => m_DataManager.PutNoah4ActionAsync(action), null);
         }
 
-        /// <summary>
-        /// Returns null, so no session object comes back from this call.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public NoahSystemCS_SharedLib.Noah4Session GetPutNoah4Session(NoahSystemCS_SharedLib.Noah4Session session)
         {
-            return null;
+            return Run(() => m_DataManager.GetPutNoah4SessionAsync(session), null);
         }
 
 
 
-        /// <summary>
-        /// Returns 0 for any backend id, including null or an empty string.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetPatientIdByBackEndSystemPatientId(string bespid)
         {
-            return 0;
+            return Run(async () => (await m_DataManager.GetPatientByBackEndSystemPatientIdAsync(bespid)).RepAnonID.Value, 0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int[] GetPatientIdsByPatientFirstLastName(string firstname, string lastname)
         {
-            return null;
+            return Run(() => m_DataManager.GetPatientIdsByPatientFirstLastNameAsync(firstname, lastname), new int[0]);
         }
 
-        /// <summary>
-        /// Always reports true; no configuration is read.
-        /// </summary>
         public bool IsAutoNumberingEnabled
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return true;
+                return Run(() => m_DataManager.IsAutoNumberingEnabledAsync(), false);
             }
         }
 
-        /// <summary>
-        /// Returns 0 for any patient number.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetPatientIDByPatientNo(string patientno)
         {
-            return 0;
+            return Run(() => m_DataManager.GetPatientIDByPatientNoAsync(patientno), 0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public NoahSystemCS_SharedLib.Noah4PatientData GetPatientData(NoahSystemCS_SharedLib.Noah4PatientData patientData)
         {
-            return null;
+            return Run(() => m_DataManager.GetPatientDataAsync(patientData), null);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void PutPatientData(NoahSystemCS_SharedLib.Noah4PatientData patientData)
         {
+            Run(() => m_DataManager.PutPatientDataAsync(patientData));
         }
 
         #region CategoryReference Methods
 
-        /// <summary>
-        /// Returns null, not an empty list.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public List<NoahSystemCS_SharedLib.Noah4CategoryReference> GetCategoryReferencesBypatientId(int patientId)
         {
-            return null;
+            return Run(() => m_DataManager.GetCategoryReferencesBypatientIdAsync(patientId), new List<NoahSystemCS_SharedLib.Noah4CategoryReference>());
         }
 
         #endregion
@@ -291,42 +305,38 @@ namespace NoahDatabaseCoreCloud
         [MethodImpl(MethodImplOptions.NoInlining)]
         public NoahSystemCS_SharedLib.Noah4Category GetCategoryByID(int categoryId)
         {
-            return null;
+            return Run(() => m_DataManager.GetCategoryByIDAsync(categoryId), null);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public NoahSystemCS_SharedLib.Noah4Category[] GetCategories()
         {
-            return null;
+            return Run(() => m_DataManager.GetCategoriesAsync(), new NoahSystemCS_SharedLib.Noah4Category[0]);
         }
 
-        /// <summary>
-        /// Returns 0 for any category.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int PutCategory(NoahSystemCS_SharedLib.Noah4Category noah4Category)
         {
-            return 0;
+            return Run(() => m_DataManager.PutCategoryAsync(noah4Category), 0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void PutCategoryReference(NoahSystemCS_SharedLib.Noah4CategoryReference noah4CategoryReference)
         {
+            Run(() => m_DataManager.PutCategoryReferenceAsync(noah4CategoryReference));
         }
         #endregion
 
-        /// <summary>
-        /// Returns null for any backend id.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetPatientNoFromBespid(string bespId)
         {
-            return null;
+            return Run(async () => (await m_DataManager.GetPatientByBackEndSystemPatientIdAsync(bespId)).PatientNo, null);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void FireGPDPEvent(DatabaseNotification Event)
         {
+            Run(() => m_DataManager.FireGPDPEventAsync(Event));
         }
     }
 }

@@ -19,6 +19,8 @@ namespace NoahDatabaseCoreCloud.Helpers
         {
             if (ex is ApiException apiEx)
                 throw new NoahHttpException(apiEx.StatusCode, apiEx.Message);
+            if (ex is Noah.Cloud.App.ApiClient.Api.ApiException accessEx)
+                throw new NoahHttpException(accessEx.ErrorCode, accessEx.Message);
             System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex).Throw();
         }
     }
