@@ -1064,12 +1064,17 @@ namespace NoahDatabaseCoreCloud
         }
 
         /// <summary>
+        /// When this process started; the call metrics count from it.
+        /// </summary>
+        private static readonly DateTime appStart = Process.GetCurrentProcess().StartTime;
+
+        /// <summary>
         /// Starts the timing of one call.
         /// </summary>
         private void getApiCallMetrics(out Stopwatch stopWatch, out DateTime startDT, out long apiCallStartTSFromAppStartMilliSec)
         {
             startDT = DateTime.Now;
-            apiCallStartTSFromAppStartMilliSec = (long)(startDT - Process.GetCurrentProcess().StartTime).TotalMilliseconds;
+            apiCallStartTSFromAppStartMilliSec = (long)(startDT - appStart).TotalMilliseconds;
             stopWatch = Stopwatch.StartNew();
         }
 

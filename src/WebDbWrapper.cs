@@ -5,7 +5,6 @@ using NoahDatabaseCoreCloud.Model;
 using NoahDataObjects;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using PRIVEVEX.Noah.NoahDataInterfaces;
@@ -59,10 +58,14 @@ namespace NoahDatabaseCoreCloud
             }
             catch (AggregateException ex)
             {
-                var error = AggregateExFilter.NoahHttpExFilter(ex) ?? ex.Flatten().InnerException;
-                if (error is NoahHttpException { StatusCode: 404 } || error is ApiException { StatusCode: 404 } || error is Noah.Cloud.App.ApiClient.Api.ApiException { ErrorCode: 404 })
+                try
+                {
+                    ThrowAsNoahHttpException(ex);
+                }
+                catch (NoahHttpException http) when (http.StatusCode == 404)
+                {
                     return notFound;
-                SwaggerToNoahHttpExceptionConverter.ConvertAndThrow(error);
+                }
                 throw;
             }
         }
@@ -80,9 +83,18 @@ namespace NoahDatabaseCoreCloud
             }
             catch (AggregateException ex)
             {
-                SwaggerToNoahHttpExceptionConverter.ConvertAndThrow(AggregateExFilter.NoahHttpExFilter(ex) ?? ex.Flatten().InnerException);
+                ThrowAsNoahHttpException(ex);
                 throw;
             }
+        }
+
+        /// <summary>
+        /// Throws the NoahHttpException the failed call holds, or the one its API exception
+        /// becomes; any other error is rethrown as it is.
+        /// </summary>
+        private static void ThrowAsNoahHttpException(AggregateException ex)
+        {
+            SwaggerToNoahHttpExceptionConverter.ConvertAndThrow(AggregateExFilter.NoahHttpExFilter(ex) ?? ex.Flatten().InnerException);
         }
 
         #region HIPAA Log Recording
