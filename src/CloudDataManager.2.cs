@@ -3,7 +3,6 @@ namespace NoahDatabaseCoreCloud
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using System.Runtime.CompilerServices;
     using System.Threading.Tasks;
     using AutoMapper;
     using log4net;
@@ -48,7 +47,6 @@ namespace NoahDatabaseCoreCloud
         /// wrapper, the caches and the mapper, reads the cloud version and blob limits and keeps
         /// the event subscription of this machine current.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public CloudDataManager(string baseUrl, string tokenEndpointUrl, string clientId, string clientSecret, string extraClientScopes, Guid tenantId)
         {
             ApiClient = new ApiClientWrapper(baseUrl, true, tokenEndpointUrl, clientId, clientSecret, extraClientScopes, tenantId);
@@ -96,7 +94,6 @@ namespace NoahDatabaseCoreCloud
         /// Runs the online action; when it fails or does not end within the given seconds, this
         /// is logged and the offline action runs instead.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal async Task LogOffUntilOnlineAsync(string operation, int seconds, Func<Task> online, System.Action offline)
         {
             try

@@ -41,7 +41,7 @@ namespace NoahDatabaseCoreCloud
 
         /// <summary>
         /// Logs the error; a not-found answer returns, so the caller goes on with its null result,
-        /// and any other error is thrown as a NoahHttpException.
+        /// any other API error is thrown as a NoahHttpException, and any other error as it is.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void HandleApiClientExceptionWithLogging(ExceptionHandlingMethodName methodName, Exception exception)

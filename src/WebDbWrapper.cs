@@ -17,7 +17,8 @@ namespace NoahDatabaseCoreCloud
     /// <summary>
     /// Adapter that serves the web-integration callback interface: each callback runs one call of
     /// the data manager. A not-found answer gives the callback's "nothing" value (null, 0 or an
-    /// empty array); any other error reaches the caller as a NoahHttpException.
+    /// empty array); any other API error reaches the caller as a NoahHttpException, and any other
+    /// error as it is.
     /// </summary>
     public class WebDbWrapper : NoahWebIntegration.IWebDatabaseCallback, IDisposable
     {
@@ -46,8 +47,8 @@ namespace NoahDatabaseCoreCloud
         }
 
         /// <summary>
-        /// Runs one data manager call; a not-found answer gives notFound, any other error is thrown
-        /// as a NoahHttpException.
+        /// Runs one data manager call; a not-found answer gives notFound, any other API error is
+        /// thrown as a NoahHttpException, and any other error as it is.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private T Run<T>(Func<Task<T>> call, T notFound)
@@ -71,8 +72,8 @@ namespace NoahDatabaseCoreCloud
         }
 
         /// <summary>
-        /// Runs one data manager call that answers nothing; every error, a not-found one too, is
-        /// thrown as a NoahHttpException.
+        /// Runs one data manager call that answers nothing; every API error, a not-found one too,
+        /// is thrown as a NoahHttpException, and any other error as it is.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void Run(Func<Task> call)

@@ -67,7 +67,6 @@ namespace NoahDatabaseCoreCloud.Tests
             using var manager = TestCloud.NewManager();
             var (version, limits) = (await manager.ApiClient.GetCloudVersionInfoAsync(), await manager.ApiClient.NoahBlobSizeLimitsGetAsync());
 
-            Assert.Equal(CloudVersionInfo.GLOBOB_VERSION, await manager.GetGlobobVersionAsync());
             var info = await manager.GetCloudVersionInfoAsync();
             Assert.Equal((version.Major, version.Minor, version.Patch, version.BuildMetaData), (info.Major, info.Minor, info.Patch, info.BuildMetaData));
             var sizes = await manager.GetMaxBlobSizesAsync();

@@ -116,7 +116,7 @@ namespace NoahDatabaseCoreCloud.Helpers
         {
             return new ActionData { Format = "xml", Value = GetXDocument(publicData).ToString(SaveOptions.DisableFormatting), DataFmtStd = dataFmtStd };
         }
-
+        
         /// <summary>
         /// Legacy bytes of the target format, from XML (an XDocument) or from legacy bytes of
         /// another format.

@@ -42,12 +42,12 @@ namespace Noah.Cloud.App.ApiClient
                 (NoahGlobalFilesType.Manufacturers, "manufacturers-1.8.xml", "1.8"), (NoahGlobalFilesType.Manufacturers, "manufacturers-1.10.xml", "1.10"),
                 (NoahGlobalFilesType.DataTypes, "datatypes-2.3.xml", "2.3"), (NoahGlobalFilesType.Modules, "modules-5.0.xml", "5.0")
             })
-                GlobalFiles.Add(new NoahGlobalFiles { Guid = Guid.NewGuid(), FileType = type, FileName = file, Version = version, Url = "https://files.clinic.example/global/" + file });
+                GlobalFiles.Add(new NoahGlobalFiles { Guid = Guid.NewGuid(), FileType = type, Version = version, Url = "https://files.clinic.example/global/" + file });
 
             foreach (var (field, required) in new[] { ("FirstName", true), ("LastName", true), ("BirthDate", false), ("PatientNo", false), ("Gender", false) })
                 PatientFieldRequirements.Add(new PatientFieldRequirements { Guid = Guid.NewGuid(), FieldName = field, IsRequired = required });
 
-            CurrentDataAccess = new CurrentDataAccess { UserAccountGuid = SignedInUserGuid, CanRead = true, CanWrite = true };
+            CurrentDataAccess = new CurrentDataAccess { UserAccountGuid = SignedInUserGuid };
         }
     }
 }

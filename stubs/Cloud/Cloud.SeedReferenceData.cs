@@ -38,7 +38,7 @@ namespace Noah.Cloud.App.ApiClient
             UserAccounts.Add(new CompleteUserAccount
             {
                 Guid = SignedInUserGuid, LegacyId = 1, Initials = "ADM", FirstName = "Clinic", LastName = "Administrator",
-                Email = "admin@clinic.example", RoleId = NoahRoleId.Administrator
+                RoleId = NoahRoleId.Administrator
             });
             PatientGroupUsers.Add(new UserAccountPatientGroup { PatientGroupGuid = PatientGroups.All()[0].Guid.Guid, UserAccountGuid = SignedInUserGuid });
         }

@@ -275,7 +275,7 @@ namespace Noah.Cloud.App.ApiClient
                     var c = Category(patientCategoryId);
                     var p = CloudRows.PatientById(patientId);
                     if (Cloud.PatientCategoryMembers.Find(m => m.PatientCategoryGuid == c.Guid && m.PatientGuid == p.Guid.Guid) == null)
-                        Cloud.PatientCategoryMembers.Add(new PatientPatientCategory { PatientCategoryGuid = c.Guid, PatientGuid = p.Guid.Guid, PatientCategoryId = c.FieldTech_ID, PatientId = p.RepAnonID });
+                        Cloud.PatientCategoryMembers.Add(new PatientPatientCategory { PatientCategoryGuid = c.Guid, PatientGuid = p.Guid.Guid, PatientId = p.RepAnonID });
                 });
 
             public Task<ApiResponse> PatientMemberDeleteAsync(Guid patientCategoryId, Guid patientId, string x_Correlation_ID = null)
@@ -389,7 +389,7 @@ namespace Noah.Cloud.App.ApiClient
                     return new DuplicatePatientResponse
                     {
                         TotalCount = found.Count,
-                        Duplicates = page.Count == 0 ? new List<PatientDuplicates>() : new List<PatientDuplicates> { new PatientDuplicates { MatchedOn = string.Join(",", fields), Patients = page } }
+                        Duplicates = page.Count == 0 ? new List<PatientDuplicates>() : new List<PatientDuplicates> { new PatientDuplicates { Patients = page } }
                     };
                 });
 
@@ -421,7 +421,7 @@ namespace Noah.Cloud.App.ApiClient
                 => patients.Where(p => !string.IsNullOrWhiteSpace(p.FirstName) && !string.IsNullOrWhiteSpace(p.LastName) && p.BirthDate != null)
                     .GroupBy(p => (p.FirstName.Trim().ToUpperInvariant(), p.LastName.Trim().ToUpperInvariant(), p.BirthDate.Value.Date))
                     .Where(g => g.Count() > 1)
-                    .Select(g => new PatientDuplicates { MatchedOn = "FirstName,LastName,BirthDate", Patients = g.OrderBy(p => p.RepAnonID).ToList() })
+                    .Select(g => new PatientDuplicates { Patients = g.OrderBy(p => p.RepAnonID).ToList() })
                     .ToList();
         }
 
@@ -437,8 +437,7 @@ namespace Noah.Cloud.App.ApiClient
             public Task<ApiResponse<CurrentDataAccess>> GetCurrentAsync()
                 => Reply.Run(() => new CurrentDataAccess
                 {
-                    TenantId = Cloud.TenantId, UserAccountGuid = Cloud.CurrentDataAccess.UserAccountGuid,
-                    CanRead = Cloud.CurrentDataAccess.CanRead, CanWrite = Cloud.CurrentDataAccess.CanWrite
+                    TenantId = Cloud.TenantId, UserAccountGuid = Cloud.CurrentDataAccess.UserAccountGuid
                 });
         }
     }

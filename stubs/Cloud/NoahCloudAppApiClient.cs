@@ -106,7 +106,7 @@ namespace Noah.Cloud.App.ApiClient
         public async Task<Session> PatientSessionsLegacyPostCreateAsync(int legacyPatientId, CreateSessionLegacyRequest createSession, string x_Correlation_ID)
         {
             var p = CloudRows.PatientByLegacyId(legacyPatientId);
-            int id = CloudRows.NewLegacyId(Cloud.Sessions, createSession.Legacy_Session_Id, x => x.ID, nameof(Session));
+            int id = CloudRows.NewLegacyId(Cloud.Sessions, null, x => x.ID, nameof(Session));
             return Cloud.Sessions.Add(new Session { Guid = Guid.NewGuid(), ID = id, PatientId = legacyPatientId, PatientGuid = p.Guid, SessionDate = createSession.SessionDate });
         }
 
@@ -445,7 +445,7 @@ namespace Noah.Cloud.App.ApiClient
         public async Task<UserAccount> UserAccountsGetSelfAsync()
         {
             var u = CloudRows.UserById(Cloud.SignedInUserGuid);
-            return new UserAccount { Guid = u.Guid, LegacyId = u.LegacyId, Initials = u.Initials, FirstName = u.FirstName, LastName = u.LastName, Email = u.Email, RoleId = u.RoleId };
+            return new UserAccount { Guid = u.Guid, LegacyId = u.LegacyId, Initials = u.Initials, FirstName = u.FirstName, LastName = u.LastName, RoleId = u.RoleId };
         }
 
         public async Task<UserRole> UserRoleGetByNoahRoleIdAsync(NoahRoleId noahRoleId)

@@ -32,7 +32,7 @@ namespace Noah.Cloud.App.Tools.ApiClient
             return CloudStore.UserAccounts.Add(new CompleteUserAccount
             {
                 Guid = Guid.NewGuid(), LegacyId = id, Initials = createUser.Initials, FirstName = createUser.FirstName,
-                LastName = createUser.LastName, Email = createUser.Email, RoleId = createUser.RoleId
+                LastName = createUser.LastName, RoleId = createUser.RoleId
             });
         }
 

@@ -55,7 +55,6 @@ namespace Noah.Cloud.App.Public.Model
 
     public partial class PatientDuplicates
     {
-        public string MatchedOn { get; set; }
         public List<Patient> Patients { get; set; } = new List<Patient>();
     }
 
@@ -97,7 +96,6 @@ namespace Noah.Cloud.App.Public.Model
 
     public partial class CreateSessionLegacyRequest
     {
-        public int Legacy_Session_Id { get; set; }
         public DateTime SessionDate { get; set; }
     }
 
@@ -195,7 +193,6 @@ namespace Noah.Cloud.App.Public.Model
     {
         public Guid PatientCategoryGuid { get; set; }
         public Guid PatientGuid { get; set; }
-        public int? PatientCategoryId { get; set; }
         public int? PatientId { get; set; }
     }
 

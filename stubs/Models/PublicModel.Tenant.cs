@@ -14,7 +14,6 @@ namespace Noah.Cloud.App.Public.Model
         public string Initials { get; set; }
         public string FirstName { get; set; }
         public string LastName { get; set; }
-        public string Email { get; set; }
         public NoahRoleId RoleId { get; set; }
     }
 
@@ -146,8 +145,6 @@ namespace Noah.Cloud.App.Public.Model
     {
         public Guid TenantId { get; set; }
         public Guid UserAccountGuid { get; set; }
-        public bool CanRead { get; set; }
-        public bool CanWrite { get; set; }
     }
 
     public enum NoahGlobalFilesType { Manufacturers, DataTypes, Modules }
@@ -156,7 +153,6 @@ namespace Noah.Cloud.App.Public.Model
     {
         public Guid Guid { get; set; }
         public NoahGlobalFilesType FileType { get; set; }
-        public string FileName { get; set; }
         public string Version { get; set; }
         public string Url { get; set; }
     }

@@ -12,7 +12,6 @@ namespace Noah.Cloud.App.Tools.Public.Model
         public string Initials { get; set; }
         public string FirstName { get; set; }
         public string LastName { get; set; }
-        public string Email { get; set; }
         public NoahRoleId RoleId { get; set; }
     }
 
@@ -22,7 +21,6 @@ namespace Noah.Cloud.App.Tools.Public.Model
         public string Initials { get; set; }
         public string FirstName { get; set; }
         public string LastName { get; set; }
-        public string Email { get; set; }
         public NoahRoleId RoleId { get; set; }
     }
 
