@@ -170,7 +170,7 @@ namespace NoahDatabaseCoreCloud
         internal async Task<int> GetPatientIDByPatientNoAsync(string patientNo)
         {
             var page = await ApiClient.PatientsGetPagedFilteredAsync(0, 1, new PatientsFilter { PatientNo = patientNo });
-            return page.Data.FirstOrDefault()?.RepAnonID ?? 0;
+            return page.Data.FirstOrDefault(p => p.PatientNo == patientNo)?.RepAnonID ?? 0;
         }
 
         internal async Task<int[]> GetPatientIdsByPatientFirstLastNameAsync(string firstName, string lastName)
@@ -241,7 +241,10 @@ namespace NoahDatabaseCoreCloud
                 action = await ApiClient.ActionPutUpdateLegacyAsync(noah4Action.ActionID, request, null, null);
                 EventOriginCache.InsertOrUpdate(EventOriginsCacheKey.ActionUpdated, action.Guid);
             }
-            PatientCache.SetActionExpired((int)action.ID.Value);
+            if (noah4Action.ActionID == 0)
+                PatientCache.ClearSessionForSessionId(action.SessionId);
+            else
+                PatientCache.SetActionExpired((int)action.ID.Value);
             ActionLegacyIdsCache.SetValues(action.Guid, (int)action.ID.Value);
             return ConvertToNoah4Action(action);
         }

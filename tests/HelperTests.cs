@@ -33,6 +33,10 @@ namespace NoahDatabaseCoreCloud.Tests
             await TestCloud.NewActionAsync(manager, session, 3);
             cache.ClearSessionForSessionId(session.ID.Value);
             Assert.Equal(3, cache.GetActionMetadataBySessionLegacyId(session.ID.Value, manager.ApiClient).Length);
+
+            await manager.ApiClient.ActionDeleteByLegacyIdAsync((int)first.ID.Value, null);
+            cache.SetActionExpired((int)first.ID.Value);
+            Assert.DoesNotContain(cache.GetActionMetadataBySessionLegacyId(session.ID.Value, manager.ApiClient), a => a.ID == first.ID);
             Assert.Null(cache.GetActionMetadataByLegacyId(int.MaxValue, manager.ApiClient));
         }
 

@@ -48,6 +48,7 @@ namespace NoahDatabaseCoreCloud.Tests
             Assert.Equal(id, db.PutNoah4Patient(patient));
             Assert.Equal("Irma", db.GetNoah4Patient(id).FirstName);
             Assert.Equal(id, db.GetPatientIDByPatientNo(no));
+            Assert.Equal(0, db.GetPatientIDByPatientNo(""));
             Assert.Equal(new[] { id }, db.GetPatientIdsByPatientFirstLastName("Irma", patient.LastName));
 
             db.DeletePatient(id);
@@ -79,6 +80,7 @@ namespace NoahDatabaseCoreCloud.Tests
             Assert.Equal("changed", db.GetNoah4ActionsForSession(session.SessionID).Single().Description);
 
             var xml = db.PutNoah4Action(new Noah4Action { PatientID = action.PatientID, SessionID = session.SessionID, ModuleID = 1, DataTypeCode = 1, DataFmtStd = 500, PublicData = Encoding.UTF8.GetBytes("<a/>") });
+            Assert.Contains(db.GetNoah4ActionsForSession(session.SessionID), a => a.ActionID == xml.ActionID);
             Assert.Equal("a", PublicDataConverterRoot(db.GetNoah4ActionFromID(xml.ActionID).PublicData));
             Assert.Equal(101, db.GetNoah4ActionFromID(int.MaxValue).DataTypeCode);
             Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => db.PutNoah4Action(new Noah4Action { PatientID = action.PatientID, SessionID = session.SessionID, DataTypeCode = 77, DataFmtStd = 1, PublicData = new byte[1] }));

@@ -113,12 +113,17 @@ namespace NoahDatabaseCoreCloud.Helpers.Caches
             PopulateCacheByLegacyPatientId(session.PatientId, client);
         }
 
+        /// <summary>
+        /// Replaces the cached actions of a legacy patient with those the cloud has now.
+        /// </summary>
         private void PopulateCacheByLegacyPatientId(int legacyPatientId, ApiClientWrapper client)
         {
             var actions = FetchAllCloudActionsByPatientLegacyId(legacyPatientId, client);
             var expiresAt = DateTime.Now.Add(lifetime);
             lock (_lock)
             {
+                foreach (var key in _actions.Where(kv => kv.Value.Action.PatientId == legacyPatientId).Select(kv => kv.Key).ToList())
+                    _actions.Remove(key);
                 foreach (var action in actions)
                     _actions[(int)action.ID.Value] = new PatientCacheItem { Action = action, ExpiresAt = expiresAt };
             }
