@@ -372,12 +372,7 @@ namespace Noah.Cloud.App.ApiClient
             public Task<ApiResponse<DuplicatePatientResponse>> PostAdvancedDuplicatesPagedAsync(int skip, int take, DuplicatePatientRequest dpr)
                 => Reply.Run(() =>
                 {
-                    var fields = new List<string>();
-                    if (!string.IsNullOrEmpty(dpr?.PatientNo)) fields.Add(nameof(dpr.PatientNo));
-                    if (!string.IsNullOrEmpty(dpr?.FirstName)) fields.Add(nameof(dpr.FirstName));
-                    if (!string.IsNullOrEmpty(dpr?.LastName)) fields.Add(nameof(dpr.LastName));
-                    if (dpr?.BirthDate != null) fields.Add(nameof(dpr.BirthDate));
-                    if (fields.Count == 0)
+                    if (string.IsNullOrEmpty(dpr?.PatientNo) && string.IsNullOrEmpty(dpr?.FirstName) && string.IsNullOrEmpty(dpr?.LastName) && dpr?.BirthDate == null)
                     {
                         var groups = DuplicateGroups(Cloud.Patients.All());
                         return new DuplicatePatientResponse { TotalCount = groups.Count, Duplicates = groups.Skip(skip).Take(take).ToList() };
