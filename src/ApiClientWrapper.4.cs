@@ -258,10 +258,9 @@ namespace NoahDatabaseCoreCloud
         }
 
         /// <summary>
-        /// This method returns no value. The response only passes through S, so a caller gets
-        /// nothing back from the lookup itself.
+        /// Returns the legacy id of the patient that carries the manufacturer's identification.
         /// </summary>
-        internal async Task GetPatientIdByManufacturerIdentificationAsync(
+        internal async Task<int> GetPatientIdByManufacturerIdentificationAsync(
             int legacyPatientId,
             int manufacturerCode,
             string identification,
@@ -275,7 +274,7 @@ namespace NoahDatabaseCoreCloud
                 identification,
                 x_Correlation_ID);
 
-            S(result, "GetPatientIdByManufacturerIdentificationAsync", sw);
+            return S(result, "GetPatientIdByManufacturerIdentificationAsync", sw).Result;
         }
 
         internal async Task<PagedCollectionOfPatientPatientGroup> QueryPatientGroupsForPatientAsync(

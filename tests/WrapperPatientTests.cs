@@ -127,7 +127,7 @@ namespace NoahDatabaseCoreCloud.Tests
             await api.PatientIdentificationsPostCreateAsync(p.Guid, new CreatePatientIdentificationRequest { ManufacturerCode = 2, Identification = ident }, null);
             Assert.Equal(ident, Assert.Single((await api.PatientIdentificationsLegacyGetPagedAsync(id, 0, 10)).Data).Identification);
             Assert.Equal(p.Guid, Assert.Single((await api.PatientsGetListByManufacturerCodeAndIdentificationAsync(2, ident, 0, 10)).Data).Guid);
-            await api.GetPatientIdByManufacturerIdentificationAsync(id, 2, ident, null);
+            Assert.Equal(id, await api.GetPatientIdByManufacturerIdentificationAsync(id, 2, ident, null));
 
             await api.PatientIdentificationsDeleteByLegacyIdAndManufacturerCodeAsync(id, 2, ident, null);
             Assert.Empty((await api.PatientIdentificationsLegacyGetPagedAsync(id, 0, 10)).Data);
