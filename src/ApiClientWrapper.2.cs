@@ -972,9 +972,9 @@ namespace NoahDatabaseCoreCloud
             {
                 Noah.Cloud.App.Public.Model.ConnectedApp app = new Noah.Cloud.App.Public.Model.ConnectedApp();
                 app.AppInstanceId = Guid.NewGuid();
-                // All four version parts are the same character: the i-th character of the
+                // All four version parts are the same character: the (i mod 36)-th character of the
                 // instance id's string form.
-                app.AppVersion = String.Format("{0}.{1}.{2}.{3}", app.AppInstanceId.ToString().Substring(i, 1), app.AppInstanceId.ToString().Substring(i, 1), app.AppInstanceId.ToString().Substring(i, 1), app.AppInstanceId.ToString().Substring(i, 1));
+                app.AppVersion = String.Format("{0}.{1}.{2}.{3}", app.AppInstanceId.ToString().Substring(i % 36, 1), app.AppInstanceId.ToString().Substring(i % 36, 1), app.AppInstanceId.ToString().Substring(i % 36, 1), app.AppInstanceId.ToString().Substring(i % 36, 1));
                 app.SessionId = Guid.NewGuid();
                 app.SessionExpiresAt = DateTime.Now.AddDays(30);
                 // Because c starts at 0, the first entry takes a zero-length substring and its
@@ -984,9 +984,10 @@ namespace NoahDatabaseCoreCloud
 
                 connectedAppsResp.ConnectedApps.Add(app);
 
-                // After the increment, c runs 1, 2, …, 26. When it would reach 27 it is set back
-                // to 1, so the value 0 is used only on the first pass.
-                if (++c > 26)
+                // After the increment, c runs 1, 2, …, 16. When it would reach 17 it is set back
+                // to 1, so the value 0 is used only on the first pass and both names stay within
+                // the 36 characters of the instance id.
+                if (++c > 16)
                     c = 1;
             }
         }

@@ -325,9 +325,8 @@ namespace NoahDatabaseCoreCloud
                     }
                     else
                     {
-                        // Rethrowing with "throw apiEx" resets the stack trace to this line, so
-                        // logs from the wrapper show this method as the origin.
-                        throw apiEx;
+                        // Rethrown as it is, so the stack trace keeps where the client failed.
+                        throw;
                     }
                 }
             }, MethodBase.GetCurrentMethod(), null, legacyActionId);
@@ -562,7 +561,7 @@ namespace NoahDatabaseCoreCloud
                     }
                     else
                     {
-                        throw apiEx;
+                        throw;
                     }
                 }
             }, MethodBase.GetCurrentMethod(), null, legacyactionId);
