@@ -233,6 +233,7 @@ namespace NoahDatabaseCoreCloud
                 request.Data = data;
                 action = await ApiClient.ActionsPostCreateLegacyAsync(request, null);
                 EventOriginCache.InsertOrUpdate(EventOriginsCacheKey.ActionCreated, action.Guid);
+                PatientCache.ClearSessionForSessionId(action.SessionId);
             }
             else
             {
@@ -240,11 +241,8 @@ namespace NoahDatabaseCoreCloud
                 request.Data = data;
                 action = await ApiClient.ActionPutUpdateLegacyAsync(noah4Action.ActionID, request, null, null);
                 EventOriginCache.InsertOrUpdate(EventOriginsCacheKey.ActionUpdated, action.Guid);
-            }
-            if (noah4Action.ActionID == 0)
-                PatientCache.ClearSessionForSessionId(action.SessionId);
-            else
                 PatientCache.SetActionExpired((int)action.ID.Value);
+            }
             ActionLegacyIdsCache.SetValues(action.Guid, (int)action.ID.Value);
             return ConvertToNoah4Action(action);
         }
