@@ -38,10 +38,10 @@ namespace NoahDatabaseCoreCloud
         )
         {
             var sw = Stopwatch.StartNew();
-            // The result of S replaces the raw result, and only its Result is handed to the
-            // caller.
+            // The result of EnsureSuccess replaces the raw result, and only its Result is handed to
+            // the caller.
             var result = await _httpApiClient.EnsurePatientCategoryAsync(body);
-            result = S(result, "EnsurePatientCategory", sw);
+            result = EnsureSuccess(result, "EnsurePatientCategory", sw);
 
             return result.Result;
         }
@@ -54,16 +54,16 @@ namespace NoahDatabaseCoreCloud
             // whole awaited round trip, not just the unwrapping.
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.GetPatientCategoryAsync(id);
-            // T is given the raw result before the NotFound check, so it runs for every response,
-            // including the 404 that returns early below.
-            T(result, "GetPatientCategory", sw);
+            // LogTiming is given the raw result before the NotFound check, so it runs for every
+            // response, including the 404 that returns early below.
+            LogTiming(result, "GetPatientCategory", sw);
             // A missing category comes back as null rather than a tuple, and this check runs
-            // before S is reached, so S never sees a 404 from this call. Callers must test for
-            // null before reading the ETag or the category.
+            // before EnsureSuccess is reached, so it never sees a 404 from this call. Callers must
+            // test for null before reading the ETag or the category.
             if (result.StatusCode == HttpStatusCode.NotFound)
                 return null;
 
-            result = S(result, "GetPatientCategory", sw);
+            result = EnsureSuccess(result, "GetPatientCategory", sw);
             // The ETag is handed back with the category so a caller can pass it as the eTag
             // argument of UpdatePatientCategoryAsync.
             return Tuple.Create(result.ETag, result.Result);
@@ -80,7 +80,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.QueryPatientCategoriesAsync(skip, take);
-            return S(result, "QueryPatientCategory", sw).Result;
+            return EnsureSuccess(result, "QueryPatientCategory", sw).Result;
         }
 
         internal async Task<PatientCategory> UpdatePatientCategoryAsync(
@@ -92,12 +92,12 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.UpdatePatientCategoryAsync(patientCategoryId, body, eTag);
-            result = S(result, "UpdatePatientCategory", sw);
+            result = EnsureSuccess(result, "UpdatePatientCategory", sw);
             return result.Result;
         }
 
         /// <summary>
-        /// The result is passed through S, but nothing is returned to the caller.
+        /// The result is passed through EnsureSuccess, but nothing is returned to the caller.
         /// </summary>
         internal async Task DeletePatientCategoryAsync(
             Guid patientCategoryId,
@@ -106,7 +106,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.DeletePatientCategoryAsync(patientCategoryId, x_Correlation_ID);
-            result = S(result, "DeletePatientCategory", sw);
+            result = EnsureSuccess(result, "DeletePatientCategory", sw);
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.PostPatientToCategoryAsync(patientCategoryId, patientId, x_Correlation_ID);
-            result = S(result, "PostPatientToCategory", sw);
+            result = EnsureSuccess(result, "PostPatientToCategory", sw);
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.DeletePatientFromCategoryAsync(patientCategoryId, patientId, x_Correlation_ID);
-            result = S(result, "DeletePatientFromCategory", sw);
+            result = EnsureSuccess(result, "DeletePatientFromCategory", sw);
         }
 
 
@@ -151,7 +151,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.QueryPatientCategoriesForPatientAsync(patientId, skip, take);
-            return S(result, "QueryPatientCategoriesForPatient", sw).Result;
+            return EnsureSuccess(result, "QueryPatientCategoriesForPatient", sw).Result;
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.QueryPatientsForPatientCategoryAsync(patientCategoryId, skip, take);
-            return S(result, "QueryPatientsForPatientCategory", sw).Result;
+            return EnsureSuccess(result, "QueryPatientsForPatientCategory", sw).Result;
         }
 
 
@@ -179,7 +179,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.QueryPatientFieldRequirementsAsync(skip, take);
-            return S(result, "QueryPatientFieldRequirementsAsync", sw).Result;
+            return EnsureSuccess(result, "QueryPatientFieldRequirementsAsync", sw).Result;
         }
 
         internal async Task<PatientFieldRequirements> UpdatePatientFieldRequirementsAsync(
@@ -191,14 +191,14 @@ namespace NoahDatabaseCoreCloud
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.UpdatePatientFieldRequirementsAsync(patientFieldRequirementsId, request, x_Correlation_ID);
 
-            // T runs on every response, before the 404 shortcut below.
-            T(result, "UpdatePatientFieldRequirementsAsync", sw);
-            // As with GetPatientCategoryAsync, a 404 yields null instead of going through S.
-            // Callers receive null when the requirements record does not exist.
+            // LogTiming runs on every response, before the 404 shortcut below.
+            LogTiming(result, "UpdatePatientFieldRequirementsAsync", sw);
+            // As with GetPatientCategoryAsync, a 404 yields null instead of going through
+            // EnsureSuccess. Callers receive null when the requirements record does not exist.
             if (result.StatusCode == HttpStatusCode.NotFound)
                 return null;
 
-            result = S(result, "UpdatePatientFieldRequirementsAsync", sw);
+            result = EnsureSuccess(result, "UpdatePatientFieldRequirementsAsync", sw);
             return result.Result;
         }
 
@@ -212,7 +212,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.QueryPatientGroupsAsync(skip, take);
-            return S(result, "QueryPatientGroupsAsync", sw).Result;
+            return EnsureSuccess(result, "QueryPatientGroupsAsync", sw).Result;
         }
 
         /// <summary>
@@ -226,7 +226,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.UpdatePatientGroupsPatientMembersAllAsync(patientId, body);
-            result = S(result, "UpdatePatientGroupsPatientMembersAll", sw);
+            result = EnsureSuccess(result, "UpdatePatientGroupsPatientMembersAll", sw);
         }
 
         /// <summary>
@@ -240,7 +240,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.DeletePatientFromGroupAsync(patientGroupId, patientId, x_Correlation_ID);
-            result = S(result, "DeletePatientFromGroup", sw);
+            result = EnsureSuccess(result, "DeletePatientFromGroup", sw);
         }
 
         /// <summary>
@@ -254,7 +254,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.PostPatientToGroupAsync(patientGroupId, patientId, x_Correlation_ID);
-            result = S(result, "PostPatientToGroup", sw);
+            result = EnsureSuccess(result, "PostPatientToGroup", sw);
         }
 
         /// <summary>
@@ -274,7 +274,7 @@ namespace NoahDatabaseCoreCloud
                 identification,
                 x_Correlation_ID);
 
-            return S(result, "GetPatientIdByManufacturerIdentificationAsync", sw).Result;
+            return EnsureSuccess(result, "GetPatientIdByManufacturerIdentificationAsync", sw).Result;
         }
 
         internal async Task<PagedCollectionOfPatientPatientGroup> QueryPatientGroupsForPatientAsync(
@@ -285,7 +285,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.QueryPatientGroupsForPatientAsync(patientId, skip, take);
-            return S(result, "QueryPatientGroupsForPatient", sw).Result;
+            return EnsureSuccess(result, "QueryPatientGroupsForPatient", sw).Result;
         }
 
         internal async Task<PagedCollectionOfUserAccountPatientGroup> QueryPatientGroupsForUserAsync(
@@ -296,7 +296,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.QueryPatientGroupsForUserAsync(userAccountId, skip, take);
-            return S(result, "QueryPatientGroupsForUserAsync", sw).Result;
+            return EnsureSuccess(result, "QueryPatientGroupsForUserAsync", sw).Result;
         }
 
         /// <summary>
@@ -308,7 +308,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.GetNumberOfPatientsInGroupAsync(patientGroupId);
-            return S(result, "GetNumberOfPatientsInGroupAsync", sw).Result;
+            return EnsureSuccess(result, "GetNumberOfPatientsInGroupAsync", sw).Result;
         }
 
 
@@ -320,7 +320,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.QueryManufacturerAsync(skip, take);
-            return S(result, "QueryManufacturer", sw).Result;
+            return EnsureSuccess(result, "QueryManufacturer", sw).Result;
         }
     }
 }

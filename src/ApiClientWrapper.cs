@@ -1089,7 +1089,7 @@ namespace NoahDatabaseCoreCloud
         /// <summary>
         /// Logs the timing of one call.
         /// </summary>
-        private void T<TResult>(HttpResult<TResult> result, string apiName, Stopwatch sw)
+        private void LogTiming<TResult>(HttpResult<TResult> result, string apiName, Stopwatch sw)
         {
             CloudPerformanceLogger.Log.Info($"{apiName};{(int)result.StatusCode};{sw.ElapsedMilliseconds}");
         }
@@ -1098,9 +1098,9 @@ namespace NoahDatabaseCoreCloud
         /// Logs the timing of one call, then throws the API exception when its status is not a
         /// success.
         /// </summary>
-        private HttpResult<TResult> S<TResult>(HttpResult<TResult> result, string apiName, Stopwatch sw)
+        private HttpResult<TResult> EnsureSuccess<TResult>(HttpResult<TResult> result, string apiName, Stopwatch sw)
         {
-            T(result, apiName, sw);
+            LogTiming(result, apiName, sw);
             if ((int)result.StatusCode < 200 || (int)result.StatusCode > 299)
                 throw new ApiException($"{apiName} failed.", (int)result.StatusCode, null);
             return result;
