@@ -106,7 +106,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.DeletePatientCategoryAsync(patientCategoryId, x_Correlation_ID);
-            result = EnsureSuccess(result, "DeletePatientCategory", sw);
+            EnsureSuccess(result, "DeletePatientCategory", sw);
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.PostPatientToCategoryAsync(patientCategoryId, patientId, x_Correlation_ID);
-            result = EnsureSuccess(result, "PostPatientToCategory", sw);
+            EnsureSuccess(result, "PostPatientToCategory", sw);
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.DeletePatientFromCategoryAsync(patientCategoryId, patientId, x_Correlation_ID);
-            result = EnsureSuccess(result, "DeletePatientFromCategory", sw);
+            EnsureSuccess(result, "DeletePatientFromCategory", sw);
         }
 
 
@@ -226,7 +226,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.UpdatePatientGroupsPatientMembersAllAsync(patientId, body);
-            result = EnsureSuccess(result, "UpdatePatientGroupsPatientMembersAll", sw);
+            EnsureSuccess(result, "UpdatePatientGroupsPatientMembersAll", sw);
         }
 
         /// <summary>
@@ -240,7 +240,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.DeletePatientFromGroupAsync(patientGroupId, patientId, x_Correlation_ID);
-            result = EnsureSuccess(result, "DeletePatientFromGroup", sw);
+            EnsureSuccess(result, "DeletePatientFromGroup", sw);
         }
 
         /// <summary>
@@ -254,7 +254,7 @@ namespace NoahDatabaseCoreCloud
         {
             var sw = Stopwatch.StartNew();
             var result = await _httpApiClient.PostPatientToGroupAsync(patientGroupId, patientId, x_Correlation_ID);
-            result = EnsureSuccess(result, "PostPatientToGroup", sw);
+            EnsureSuccess(result, "PostPatientToGroup", sw);
         }
 
         /// <summary>

@@ -156,12 +156,11 @@ namespace NoahDatabaseCoreCloud
         #region ActionsCategories
         public async Task<PagedCollectionOfActionCategory> ActionCategoriesGetPagedAsync(int skip, int take)
         {
-            var ct = GetCancellationToken();
             var cid = Guid.NewGuid().ToString();
             // The stopwatch and start offsets captured here are what logAPiCallMetrics uses below.
             // They must be taken before the request starts, or the network time would be left out
             // of the measurement.
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
+            getApiCallMetrics(out var stopWatch, out var apiCallStartTSFromAppStartMilliSec);
 
             var result =
                 await HttpClient
@@ -187,9 +186,8 @@ namespace NoahDatabaseCoreCloud
         #region DataTypes
         public async Task<PagedCollectionOfNoahDataType> DataTypesGetPagedAsync(int skip, int take)
         {
-            var ct = GetCancellationToken();
             var cid = Guid.NewGuid().ToString();
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
+            getApiCallMetrics(out var stopWatch, out var apiCallStartTSFromAppStartMilliSec);
 
             var result =
                 await HttpClient
@@ -214,9 +212,8 @@ namespace NoahDatabaseCoreCloud
         #region Manufacturers
         public async Task<PagedCollectionOfManufacturer> NoahGlobalSettingsManufacturersGetPagedAsync(int skip, int take)
         {
-            var ct = GetCancellationToken();
             var cid = Guid.NewGuid().ToString();
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
+            getApiCallMetrics(out var stopWatch, out var apiCallStartTSFromAppStartMilliSec);
 
             var result =
                 await HttpClient
@@ -242,9 +239,8 @@ namespace NoahDatabaseCoreCloud
         #region ModuleCategories
         public async Task<PagedCollectionOfModuleCategory> ModuleCategoriesGetPagedAsync(int skip, int take)
         {
-            var ct = GetCancellationToken();
             var cid = Guid.NewGuid().ToString();
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
+            getApiCallMetrics(out var stopWatch, out var apiCallStartTSFromAppStartMilliSec);
 
             var result =
                 await HttpClient
@@ -269,9 +265,8 @@ namespace NoahDatabaseCoreCloud
         #region Protocols
         public async Task<PagedCollectionOfNoahProtocol> ProtocolsGetPagedAsync(int skip, int take)
         {
-            var ct = GetCancellationToken();
             var cid = Guid.NewGuid().ToString();
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
+            getApiCallMetrics(out var stopWatch, out var apiCallStartTSFromAppStartMilliSec);
 
             var result =
                 await HttpClient
@@ -402,9 +397,8 @@ namespace NoahDatabaseCoreCloud
         /// </summary>
         public async Task<int> NoahGlobalSettingsVersionGetAsync()
         {
-            var ct = GetCancellationToken();
             var cid = Guid.NewGuid().ToString();
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
+            getApiCallMetrics(out var stopWatch, out var apiCallStartTSFromAppStartMilliSec);
 
             var payload = await HttpClient
                 .Responses.NoahGlobalSettingsApi.VersionGetAsync()
@@ -439,9 +433,8 @@ namespace NoahDatabaseCoreCloud
         /// </summary>
         public async Task<NoahBlobSizeLimits> NoahBlobSizeLimitsGetAsync()
         {
-            var ct = GetCancellationToken();
             var cid = Guid.NewGuid().ToString();
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
+            getApiCallMetrics(out var stopWatch, out var apiCallStartTSFromAppStartMilliSec);
 
             var payload =
                 await HttpClient
@@ -492,10 +485,6 @@ namespace NoahDatabaseCoreCloud
         #region Post
         public async Task LogOffOnThisDeviceAsync(string x_Correlation_ID)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
         }
         /// <summary>
         /// Posts a legacy action import and returns the collection of strings the service sends
@@ -503,11 +492,6 @@ namespace NoahDatabaseCoreCloud
         /// </summary>
         public async Task<ICollection<string>> ImportActionsAsync(CreateImportActionsLegacyRequest import, string x_Correlation_ID)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var apiCallResult =
                 await
                     HttpClient
@@ -525,11 +509,6 @@ namespace NoahDatabaseCoreCloud
         #region PatientCategories
         public async Task<PatientCategory> PatientCategoriesPostCreateAsync(CreatePatientCategoryRequest body, string x_Correlation_ID)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var apiCallResult =
                 await
                     HttpClient
@@ -548,11 +527,6 @@ namespace NoahDatabaseCoreCloud
         /// </summary>
         public async Task<Tuple<string, PatientCategory>> PatientCategoriesGetByIdAsync(Guid id)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var apiCallResult =
                 await
                     HttpClient
@@ -574,11 +548,6 @@ namespace NoahDatabaseCoreCloud
         }
         public async Task<PagedCollectionOfPatientCategory> PatientCategoriesGetPagedAsync(int skip, int take)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var result =
                 await HttpClient
                 .Responses.PatientCategoriesApi.GetPagedAsync(skip, take)
@@ -598,11 +567,6 @@ namespace NoahDatabaseCoreCloud
         /// </summary>
         public async Task<PatientCategory> PatientCategoriesPutUpdateAsync(Guid patientCategoryId, UpdatePatientCategoryRequest body, string eTag, string x_Correlation_ID)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var apiCallResult =
                 await
                     HttpClient
@@ -619,11 +583,6 @@ namespace NoahDatabaseCoreCloud
         }
         public async Task PatientCategoriesDeleteByIdAsync(Guid patientCategoryId, string x_Correlation_ID)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var apiCallResult =
                 await
                     HttpClient
@@ -640,11 +599,6 @@ namespace NoahDatabaseCoreCloud
         #region PatientCategoriesPatientMembers
         public async Task PatientCategoriesPatientMemberPutAsync(Guid patientCategoryId, Guid patientId, string x_Correlation_ID)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var apiCallResult =
                 await
                     HttpClient
@@ -659,11 +613,6 @@ namespace NoahDatabaseCoreCloud
         }
         public async Task<PagedCollectionOfPatientPatientCategory> PatientCategoriesPatientMembershipsGetPagedAsync(Guid patientId, int skip, int take)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var result =
                  await HttpClient
                  .Responses.PatientCategoriesApi.PatientMembershipsGetPagedAsync(patientId, skip, take)
@@ -679,11 +628,6 @@ namespace NoahDatabaseCoreCloud
         }
         public async Task<PagedCollectionOfPatientPatientCategory> PatientCategoriesPatientMembersGetPagedAsync(Guid patientCategoryId, int skip, int take)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var result =
                 await HttpClient
                 .Responses.PatientCategoriesApi.PatientMembersGetPagedAsync(patientCategoryId, skip, take)
@@ -699,11 +643,6 @@ namespace NoahDatabaseCoreCloud
         }
         public async Task PatientCategoriesPatientMemberDeleteAsync(Guid patientCategoryId, Guid patientId, string x_Correlation_ID)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var apiCallResult =
                 await
                     HttpClient
@@ -721,11 +660,6 @@ namespace NoahDatabaseCoreCloud
         #region PatientGroups
         public async Task<PagedCollectionOfPatientGroup> PatientGroupsGetPagedAsync(int skip, int take)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var result =
                 await HttpClient
                 .Responses.PatientGroupsApi.GetPagedAsync(skip, take)
@@ -741,11 +675,6 @@ namespace NoahDatabaseCoreCloud
         }
         public async Task<PagedCollectionOfUserAccountPatientGroup> PatientGroupsUserMembershipsGetPagedAsync(Guid userAccountId, int skip, int take)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var result =
                 await HttpClient
                 .Responses.PatientGroupsApi.UserMembershipsGetPagedAsync(userAccountId, skip, take)
@@ -761,11 +690,6 @@ namespace NoahDatabaseCoreCloud
         }
         public async Task PatientGroupsPatientMemberPutAsync(Guid patientGroupId, Guid patientId, string x_Correlation_ID)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var apiCallResult =
                 await
                     HttpClient
@@ -783,11 +707,6 @@ namespace NoahDatabaseCoreCloud
         /// </summary>
         public async Task PatientGroupsPatientMemberAllPutAsync(Guid patientId, UpdatePatientGroupsPatientMembersAllRequest body, string x_Correlation_ID)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var apiCallResult =
                 await
                     HttpClient
@@ -801,11 +720,6 @@ namespace NoahDatabaseCoreCloud
         }
         public async Task<PagedCollectionOfPatientPatientGroup> PatientGroupsPatientMembershipsGetPagedAsync(Guid patientId, int skip, int take)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var result =
                 await HttpClient
                 .Responses.PatientGroupsApi.PatientMembershipsGetPagedAsync(patientId, skip, take)
@@ -821,11 +735,6 @@ namespace NoahDatabaseCoreCloud
         }
         public async Task PatientGroupsPatientMemberDeleteAsync(Guid patientGroupId, Guid patientId, string x_Correlation_ID)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var apiCallResult =
                 await
                     HttpClient
@@ -842,11 +751,6 @@ namespace NoahDatabaseCoreCloud
         #region PatientsDuplicates
         public async Task<PagedCollectionOfPatientDuplicates> PatientsDuplicatesGetPagedAsync(int skip, int take)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var result =
                 await HttpClient
                 .Responses.PatientsApi.DuplicatesGetPagedAsync(skip, take)
@@ -866,11 +770,6 @@ namespace NoahDatabaseCoreCloud
         /// </summary>
         public async Task<DuplicatePatientResponse> PatientsPostAdvancedDuplicatesPagedAsync(int skip, int take, DuplicatePatientRequest dpr)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var result =
                 await HttpClient
                 .Responses.PatientsApi.PostAdvancedDuplicatesPagedAsync(skip, take, dpr)
@@ -889,11 +788,6 @@ namespace NoahDatabaseCoreCloud
         /// </summary>
         public async Task<int> PatientsCountAsync()
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var result =
                 await HttpClient
                 .Responses.PatientsApi.CountAsync()
@@ -912,11 +806,6 @@ namespace NoahDatabaseCoreCloud
         /// </summary>
         public async Task<PagedCollectionOfPatient> PatientsGetPagedFilteredAsync(int skip, int take, PatientsFilter filter)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var result =
                 await HttpClient
                 .Responses.PatientsApi.GetPagedFilteredAsync(skip, take, filter)
@@ -936,11 +825,6 @@ namespace NoahDatabaseCoreCloud
         /// </summary>
         public async Task PatientsMergePutAsync(Guid patientId, Guid dstPatientId, string x_Correlation_ID)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var apiCallResult =
                 await
                     HttpClient
@@ -996,11 +880,6 @@ namespace NoahDatabaseCoreCloud
         /// </summary>
         public async Task<ConnectedAppsResponse> ConnectedAppsGetAsync(DateTime? sinceDate)
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var payload =
                 await HttpClient
                 .Responses.ConnectedAppsApi.GetAsync(sinceDate)
@@ -1023,11 +902,6 @@ namespace NoahDatabaseCoreCloud
         /// </summary>
         internal async Task<CurrentDataAccess> NoahESPatientManagement()
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var payload =
                 await HttpClient
                 .Responses.DataAccessesApi.GetCurrentAsync()
@@ -1045,11 +919,6 @@ namespace NoahDatabaseCoreCloud
         /// </summary>
         public async Task<CurrentDataAccess> GetCurrentDataAccessAsync()
         {
-            var ct = GetCancellationToken();
-            var cid = Guid.NewGuid().ToString();
-
-            getApiCallMetrics(out var stopWatch, out var startDT, out var apiCallStartTSFromAppStartMilliSec);
-
             var payload =
                 await
                     HttpClient
@@ -1097,7 +966,6 @@ namespace NoahDatabaseCoreCloud
 
         private void SetHeaders()
         {
-
         }
 
         private void LogRetryFailures(DelegateResult<HttpResponseMessage> exception, TimeSpan timeSpan, int retryCount, Context context)

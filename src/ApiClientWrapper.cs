@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using System.Threading.Tasks;
 
 using log4net;
@@ -132,8 +131,7 @@ namespace NoahDatabaseCoreCloud
                 {
                     var infos = await client.GetVersionInfoAsync();
                     
-                    Version version;
-                    version = Assembly.GetExecutingAssembly().GetName().Version;
+                    Version version = Assembly.GetExecutingAssembly().GetName().Version;
                     
                     // The version shown is that of this assembly, not of the API client library.
                     // Prerelease and build metadata are appended only when present, giving for
@@ -528,8 +526,7 @@ namespace NoahDatabaseCoreCloud
             {
                 try
                 {
-                    var preview = await client.ActionPreviewGetByLegacyIdAsync(legacyactionId);
-                    return preview;
+                    return await client.ActionPreviewGetByLegacyIdAsync(legacyactionId);
                 }
                 catch (Noah.Cloud.App.ApiClient.ApiException apiEx)
                 {
@@ -644,8 +641,7 @@ namespace NoahDatabaseCoreCloud
         {
             return await ExecuteWithLoggingAsync(async () =>
             {
-                Noah.Cloud.App.ApiClient.PagedCollectionOfAction actions = await client.ActionsForModuleGetPagedAsync(moduleId, skip, take);
-                return actions;
+                return await client.ActionsForModuleGetPagedAsync(moduleId, skip, take);
             }, MethodBase.GetCurrentMethod(), new Tuple<int, int, int>(moduleId, skip, take));
         }
 
@@ -700,18 +696,16 @@ namespace NoahDatabaseCoreCloud
             // list does not match, because null?.Any() is null, and goes on to the cloud call.
             if (legacyIds?.Any() == false)
             {
-                var ret = new Noah.Cloud.App.ApiClient.PagedCollectionOfActionPreviewInfo
+                return new Noah.Cloud.App.ApiClient.PagedCollectionOfActionPreviewInfo
                 {
                     Page = new ReadModel.Page(skip, take)
                 };
-                return ret;
             }
 
             return await ExecuteWithLoggingAsync(() =>
             {
                 // The task is returned without awaiting; the wrapper awaits it.
-                var actions = client.ActionPreviewInfosGetPagedAsync(legacyIds, skip, take);
-                return actions;
+                return client.ActionPreviewInfosGetPagedAsync(legacyIds, skip, take);
             }, MethodBase.GetCurrentMethod(), new Tuple<int, int>(skip, take));
         }
 
@@ -1057,11 +1051,6 @@ namespace NoahDatabaseCoreCloud
             return result;
         }
 
-        private CancellationToken GetCancellationToken()
-        {
-            return CancellationToken.None;
-        }
-
         /// <summary>
         /// When this process started; the call metrics count from it.
         /// </summary>
@@ -1070,10 +1059,9 @@ namespace NoahDatabaseCoreCloud
         /// <summary>
         /// Starts the timing of one call.
         /// </summary>
-        private void getApiCallMetrics(out Stopwatch stopWatch, out DateTime startDT, out long apiCallStartTSFromAppStartMilliSec)
+        private void getApiCallMetrics(out Stopwatch stopWatch, out long apiCallStartTSFromAppStartMilliSec)
         {
-            startDT = DateTime.Now;
-            apiCallStartTSFromAppStartMilliSec = (long)(startDT - appStart).TotalMilliseconds;
+            apiCallStartTSFromAppStartMilliSec = (long)(DateTime.Now - appStart).TotalMilliseconds;
             stopWatch = Stopwatch.StartNew();
         }
 
