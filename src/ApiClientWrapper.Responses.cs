@@ -157,7 +157,7 @@ namespace NoahDatabaseCoreCloud
         public async Task<PagedCollectionOfActionCategory> ActionCategoriesGetPagedAsync(int skip, int take)
         {
             var cid = Guid.NewGuid().ToString();
-            // The stopwatch and start offsets captured here are what logAPiCallMetrics uses below.
+            // The stopwatch and start offsets captured here are what logApiCallMetrics uses below.
             // They must be taken before the request starts, or the network time would be left out
             // of the measurement.
             getApiCallMetrics(out var stopWatch, out var apiCallStartTSFromAppStartMilliSec);
@@ -170,7 +170,7 @@ namespace NoahDatabaseCoreCloud
             #region Log API Call Metrics
             // Timing is logged before the error check so that failing calls are recorded too. If
             // the check came first and threw, the failed call would leave no metric.
-            logAPiCallMetrics(stopWatch, apiCallStartTSFromAppStartMilliSec, cid, result.HttpResponseHeaders, result.HttpStatusCode, "ActionCategories");
+            logApiCallMetrics(stopWatch, apiCallStartTSFromAppStartMilliSec, cid, result.HttpResponseHeaders, result.HttpStatusCode, "ActionCategories");
             #endregion
 
             #region Error Check
@@ -196,7 +196,7 @@ namespace NoahDatabaseCoreCloud
 
             #region Log API Call Metrics
             // Logged before the error check so that failed calls also produce a timing entry.
-            logAPiCallMetrics(stopWatch, apiCallStartTSFromAppStartMilliSec, cid, result.HttpResponseHeaders, result.HttpStatusCode, "DataTypes");
+            logApiCallMetrics(stopWatch, apiCallStartTSFromAppStartMilliSec, cid, result.HttpResponseHeaders, result.HttpStatusCode, "DataTypes");
             #endregion
 
             #region Error Check
@@ -223,7 +223,7 @@ namespace NoahDatabaseCoreCloud
             #region Log API Call Metrics
             // Logged before the error check, so a failed call still gets a timing entry. The tag
             // "NoahGlobalSettingsManufacturers" is the label the entry carries.
-            logAPiCallMetrics(stopWatch, apiCallStartTSFromAppStartMilliSec, cid, result.HttpResponseHeaders, result.HttpStatusCode, "NoahGlobalSettingsManufacturers");
+            logApiCallMetrics(stopWatch, apiCallStartTSFromAppStartMilliSec, cid, result.HttpResponseHeaders, result.HttpStatusCode, "NoahGlobalSettingsManufacturers");
             #endregion
 
             #region Error Check
@@ -249,7 +249,7 @@ namespace NoahDatabaseCoreCloud
 
             #region Log API Call Metrics
             // Logged before the error check so that failed calls are still timed.
-            logAPiCallMetrics(stopWatch, apiCallStartTSFromAppStartMilliSec, cid, result.HttpResponseHeaders, result.HttpStatusCode, "ModuleCategories");
+            logApiCallMetrics(stopWatch, apiCallStartTSFromAppStartMilliSec, cid, result.HttpResponseHeaders, result.HttpStatusCode, "ModuleCategories");
             #endregion
 
             #region Error Check
@@ -276,7 +276,7 @@ namespace NoahDatabaseCoreCloud
             #region Log API Call Metrics
             // The metric label is "ActionSchemas" because the call goes to ActionSchemasApi, even
             // though the method is named for protocols.
-            logAPiCallMetrics(stopWatch, apiCallStartTSFromAppStartMilliSec, cid, result.HttpResponseHeaders, result.HttpStatusCode, "ActionSchemas");
+            logApiCallMetrics(stopWatch, apiCallStartTSFromAppStartMilliSec, cid, result.HttpResponseHeaders, result.HttpStatusCode, "ActionSchemas");
             #endregion
 
             #region Error Check
@@ -406,7 +406,7 @@ namespace NoahDatabaseCoreCloud
 
             #region Log API Call Metrics
             // Logged before the error check, so a failing version request is still timed.
-            logAPiCallMetrics(stopWatch, apiCallStartTSFromAppStartMilliSec, cid, payload.HttpResponseHeaders, payload.HttpStatusCode, "NoahGlobalSettingsVersions");
+            logApiCallMetrics(stopWatch, apiCallStartTSFromAppStartMilliSec, cid, payload.HttpResponseHeaders, payload.HttpStatusCode, "NoahGlobalSettingsVersions");
             #endregion
 
             #region Handle Errors
@@ -443,7 +443,7 @@ namespace NoahDatabaseCoreCloud
 
             #region Log API Call Metrics
             // Logged before the error check, so a failing limits request is still timed.
-            logAPiCallMetrics(stopWatch, apiCallStartTSFromAppStartMilliSec, cid, payload.HttpResponseHeaders, payload.HttpStatusCode, "NoahBlobSizeLimits");
+            logApiCallMetrics(stopWatch, apiCallStartTSFromAppStartMilliSec, cid, payload.HttpResponseHeaders, payload.HttpStatusCode, "NoahBlobSizeLimits");
             #endregion
 
             #region Handle Errors

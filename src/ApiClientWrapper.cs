@@ -1068,7 +1068,7 @@ namespace NoahDatabaseCoreCloud
         /// <summary>
         /// Ends the timing of one call and writes it to the performance log.
         /// </summary>
-        private void logAPiCallMetrics(Stopwatch stopWatch, long apiCallStartTSFromAppStartMilliSec, string cid, System.Net.Http.Headers.HttpResponseHeaders headers, System.Net.HttpStatusCode statusCode, string apiName)
+        private void logApiCallMetrics(Stopwatch stopWatch, long apiCallStartTSFromAppStartMilliSec, string cid, System.Net.Http.Headers.HttpResponseHeaders headers, System.Net.HttpStatusCode statusCode, string apiName)
         {
             stopWatch.Stop();
             CloudPerformanceLogger.Log.Info($"{apiName};{cid};{(int)statusCode};{apiCallStartTSFromAppStartMilliSec};{stopWatch.ElapsedMilliseconds}");

@@ -351,7 +351,7 @@ namespace NoahDatabaseCoreCloud
 
             // One task is started per group, and all of them run concurrently in Task.WhenAll; the
             // same user is loaded again in every task.
-            var mortised = userPatientGroups
+            var lookups = userPatientGroups
                 .Select(x => x.Guid)
                 .Select(async guid =>
             {
@@ -360,8 +360,8 @@ namespace NoahDatabaseCoreCloud
                 return new NoahDataObjects.UserPatientGroup(patientGroup, user);
             });
 
-            var unPatientGroups = await Task.WhenAll(mortised.ToList());
-            return unPatientGroups.Select(x => x.ConvertToNoah4()).ToArray();
+            var memberships = await Task.WhenAll(lookups.ToList());
+            return memberships.Select(x => x.ConvertToNoah4()).ToArray();
         }
 
         internal async Task PutPatientGroupPatientMemberAsync(Noah4PatientPatientGroup reference)
@@ -369,13 +369,13 @@ namespace NoahDatabaseCoreCloud
             var pat = await GetPatientNoah4Async(reference.Patient);
             // The patient reference is built with the patient key filters, but the delete path
             // below builds it without them.
-            var patientGroupReference = PatientGuidReference.Get(pat.Guid.Guid, PatientCmAccess.sPatientKeyFilters);
+            var patientReference = PatientGuidReference.Get(pat.Guid.Guid, PatientCmAccess.sPatientKeyFilters);
 
             var referenceGroup = await GetPatientGroupNoah4Async(reference.PatientGroup);
             var groupRef = PatientGroupGuidReference.Get(referenceGroup.Guid.Guid);
 
             await PatientsCmAccess.AddPatientPatientGroupsRefMemberAsync(
-                    patientGroupReference, groupRef, typeof(Noah.Cloud.App.Public.Model.PatientGroup).Name, "members");
+                    patientReference, groupRef, typeof(Noah.Cloud.App.Public.Model.PatientGroup).Name, "members");
         }
 
         internal async Task PutAllPatientGroupPatientMemberAsync(Noah4PatientPatientGroups references)
@@ -409,32 +409,32 @@ namespace NoahDatabaseCoreCloud
         {
             // Patients are matched on the "Guid.Guid" field using the Guid's string form, and a
             // null result from the service throws instead of giving an empty array.
-            var userPatientGroups = await PatientAccess.GetPatientsMembersOfPatientGroupsAsync(patientGuid.ToString(), "Guid.Guid")
+            var patientGroups = await PatientAccess.GetPatientsMembersOfPatientGroupsAsync(patientGuid.ToString(), "Guid.Guid")
                 .ContinueWith(x => x.Result == null ? null : x.Result.ToList()) ?? throw new InvalidOperationException($"GetPatientsMembersOfPatientGroupsAsync returned null.");
 
             // The same patient is loaded again inside each concurrent task, once per group.
-            var mortised = userPatientGroups.Select(x => x.Guid.Guid).Select(async guid =>
+            var lookups = patientGroups.Select(x => x.Guid.Guid).Select(async guid =>
             {
                 var pat = await CloudDataManager.Current.GetPatientNoah4Async(patientGuid);
                 var referencePatientGroup = await CloudDataManager.Current.GetPatientGroupNoah4Async(guid);
                 return new NoahDataObjects.PatientPatientGroup(pat, referencePatientGroup);
             });
 
-            var unPatientGroups = await Task.WhenAll(mortised.ToList());
-            return unPatientGroups.Select(x => x.ConvertToNoah4()).ToArray();
+            var memberships = await Task.WhenAll(lookups.ToList());
+            return memberships.Select(x => x.ConvertToNoah4()).ToArray();
         }
 
         internal async Task DeletePatientGroupPatientMemberAsync(Noah4PatientPatientGroup reference)
         {
             var pat = await GetPatientNoah4Async(reference.Patient);
-            var patientGroupReference = PatientGuidReference.Get(pat.Guid.Guid);
+            var patientReference = PatientGuidReference.Get(pat.Guid.Guid);
 
-            var groupReference = await GetPatientGroupNoah4Async(reference.PatientGroup);
-            var partGroupGuidReference = PatientGroupGuidReference.Get(groupReference.Guid.Guid);
+            var referenceGroup = await GetPatientGroupNoah4Async(reference.PatientGroup);
+            var groupRef = PatientGroupGuidReference.Get(referenceGroup.Guid.Guid);
 
             await PatientsCmAccess.RemovePatientPatientGroupsRefMemberAsync(
-                patientGroupReference,
-                partGroupGuidReference,
+                patientReference,
+                groupRef,
                 nameof(Noah.Cloud.App.Public.Model.PatientGroup), "members");
         }
 

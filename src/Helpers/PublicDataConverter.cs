@@ -83,7 +83,7 @@ namespace NoahDatabaseCoreCloud.Helpers
             if (dataFmtStd == XmlDataFmt)
                 return ConvertXML500ToAPIFormat(publicData, dataTypeCode, dataFmtStd);
 
-            var data = ConverToXMLIfNeeded(moduleID, dataTypeCode, dataFmtStd, publicData, out short newDataFmt);
+            var data = ConvertToXMLIfNeeded(moduleID, dataTypeCode, dataFmtStd, publicData, out short newDataFmt);
             return newDataFmt == XmlDataFmt
                 ? ConvertXML500ToAPIFormat(data, dataTypeCode, newDataFmt)
                 : ConvertLegacyFormatToAPIFormat(data, dataTypeCode, newDataFmt);
@@ -94,7 +94,7 @@ namespace NoahDatabaseCoreCloud.Helpers
         /// is returned as it is, in its own format.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static byte[] ConverToXMLIfNeeded(int moduleID, short dataType, short dataFmt, byte[] publicData, out short newDataFmt)
+        private static byte[] ConvertToXMLIfNeeded(int moduleID, short dataType, short dataFmt, byte[] publicData, out short newDataFmt)
         {
             if (CDataTypes?.FirstOrDefault(d => d.Code == dataType)?.IsXml == true)
             {
