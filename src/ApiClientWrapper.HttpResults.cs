@@ -19,12 +19,12 @@ using System.Security.Policy;
 namespace NoahDatabaseCoreCloud
 {
     /// <summary>
-    /// ApiClientWrapper is a smart wrapper arond the ApiClient
+    /// ApiClientWrapper is a smart wrapper around the ApiClient
     /// auto-generated from Swagger.yml.
-    /// It raps the ApiClient instance and performs three things
-    /// in teh background:
+    /// It wraps the ApiClient instance and performs three things
+    /// in the background:
     /// piping requests through the Polly resilience framework
-    /// auto-converting between AutoMapper types⇔📚DataObjects, 
+    /// auto-converting between AutoMapper types and DataObjects,
     /// and mapping the ApiResult into CoreUtil results. 
     /// </summary>
     internal partial class ApiClientWrapper

@@ -25,7 +25,7 @@ namespace NoahDatabaseCoreCloud
         private CloudDataManager m_DataManager = null;
 
         /// <summary>
-        /// Readonly and set to false at declaration; no code shown assigns it elsewhere.
+        /// Readonly and set to false at declaration; no code assigns it elsewhere.
         /// </summary>
         private readonly bool isInitializing = false;
 

@@ -109,7 +109,7 @@ namespace NoahDatabaseCoreCloud.Helpers.Caches
         /// <summary>
         /// Load user accounts mapped to the given GUIDs. Utilize cached items if available, otherwise fetch from cloud.
         /// </summary>
-        /// <param name="guids">Required user account GUIDs (task, vehicle or field carrier user locations, etc...)</param>
+        /// <param name="guids">Required user account GUIDs.</param>
         /// <returns>User accounts corresponding to given GUIDs; accounts found neither in cache nor in cloud are left out.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal async Task<CompleteUserAccount[]> GetSrcUsersByGuidsAsync(Guid[] guids, IMapper mapper, ApiClientWrapper client)
