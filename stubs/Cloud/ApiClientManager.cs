@@ -111,8 +111,8 @@ namespace Noah.Cloud.App.ApiClient
         /// <summary>The user accounts that have activity log records.</summary>
         public async Task<ApiResult<PagedCollectionOfCompleteUserAccount>> GetActivityLoggingWithUsersAsync(int skip, int take)
         {
-            var users = Cloud.ActivityLogs.All().Select(l => l.UserId).ToHashSet();
-            return ApiClientManager.Ok(Table<CompleteUserAccount>.Page<PagedCollectionOfCompleteUserAccount>(Cloud.UserAccounts.Where(u => users.Contains(u.LegacyId)).OrderBy(u => u.LegacyId), skip, take));
+            var loggingUserIds = Cloud.ActivityLogs.All().Select(l => l.UserId).ToHashSet();
+            return ApiClientManager.Ok(Table<CompleteUserAccount>.Page<PagedCollectionOfCompleteUserAccount>(Cloud.UserAccounts.Where(u => loggingUserIds.Contains(u.LegacyId)).OrderBy(u => u.LegacyId), skip, take));
         }
 
         /// <summary>The connected apps last seen on or after the date (all of them without a date).</summary>

@@ -16,7 +16,7 @@ namespace Noah.Cloud.App.ApiClient
         internal static readonly List<NoahProtocol> Protocols = new List<NoahProtocol>();
         internal static readonly List<NoahGlobalFiles> GlobalFiles = new List<NoahGlobalFiles>();
 
-        /// <summary>The signed-in user's access to the tenant's data (the tenant id is the one recorded by SetTenantId).</summary>
+        /// <summary>The signed-in user's access to the tenant's data.</summary>
         internal static CurrentDataAccess CurrentDataAccess;
 
         static partial void SeedGlobalSettings()

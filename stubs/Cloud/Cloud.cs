@@ -50,7 +50,7 @@ namespace Noah.Cloud.App.ApiClient
         /// <summary>What a real tenant already holds: manufacturers, data types, groups, users and roles.</summary>
         static partial void SeedReferenceData();
 
-        /// <summary>What the service itself states: version, blob limits, event types, portal infos, categories, protocols.</summary>
+        /// <summary>What the service itself states: version, global settings version, blob limits, portal infos, categories, protocols, global files, field requirements, data access.</summary>
         static partial void SeedGlobalSettings();
     }
 }

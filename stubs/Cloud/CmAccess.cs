@@ -181,8 +181,8 @@ namespace Noah.Cloud.App.ApiClient.Api
         {
             if (Cloud.UserAccounts.Find(u => u.Guid == userGuid) == null)
                 throw ApiException.NotFound("UserAccount", userGuid);
-            var groups = Cloud.PatientGroupUsers.Where(m => m.UserAccountGuid == userGuid).Select(m => m.PatientGroupGuid).ToHashSet();
-            return Cloud.PatientGroups.Where(g => groups.Contains(g.Guid.Guid));
+            var groupGuids = Cloud.PatientGroupUsers.Where(m => m.UserAccountGuid == userGuid).Select(m => m.PatientGroupGuid).ToHashSet();
+            return Cloud.PatientGroups.Where(g => groupGuids.Contains(g.Guid.Guid));
         }
     }
 
@@ -204,9 +204,9 @@ namespace Noah.Cloud.App.ApiClient.Api
                 nameof(Patient.RepAnonID) => p => Convert.ToString(p.RepAnonID) == value,
                 _ => throw ApiException.BadRequest("Unknown patient field " + field)
             };
-            var patients = Cloud.Patients.Where(match).Select(p => p.Guid.Guid).ToHashSet();
-            var groups = Cloud.PatientGroupMembers.Where(m => patients.Contains(m.PatientGuid)).Select(m => m.PatientGroupGuid).ToHashSet();
-            return Cloud.PatientGroups.Where(g => groups.Contains(g.Guid.Guid));
+            var patientGuids = Cloud.Patients.Where(match).Select(p => p.Guid.Guid).ToHashSet();
+            var groupGuids = Cloud.PatientGroupMembers.Where(m => patientGuids.Contains(m.PatientGuid)).Select(m => m.PatientGroupGuid).ToHashSet();
+            return Cloud.PatientGroups.Where(g => groupGuids.Contains(g.Guid.Guid));
         }
     }
 }

@@ -88,7 +88,7 @@ namespace Noah.Cloud.App.ApiClient
             public Task<ApiResponse<PatientMetadata>> PutUpdateAsync(Guid patientId, Guid id, UpdatePatientMetadataRequest data, string x_Correlation_ID = null)
                 => Reply.Run(() =>
                 {
-                    var old = Of(patientId, id);
+                    var old = MetadataOf(patientId, id);
                     var row = new PatientMetadata
                     {
                         Guid = old.Guid, PatientId = old.PatientId, PatientGuid = old.PatientGuid, ModuleId = data.ModuleId,
@@ -99,9 +99,9 @@ namespace Noah.Cloud.App.ApiClient
                 }, Cloud.PatientMetadatas);
 
             public Task<ApiResponse> DeleteByIdAsync(Guid patientId, Guid id, string x_Correlation_ID = null)
-                => Reply.Run(() => { var old = Of(patientId, id); Cloud.PatientMetadatas.Remove(m => m == old); });
+                => Reply.Run(() => { var old = MetadataOf(patientId, id); Cloud.PatientMetadatas.Remove(m => m == old); });
 
-            private static PatientMetadata Of(Guid patientId, Guid id)
+            private static PatientMetadata MetadataOf(Guid patientId, Guid id)
             {
                 var p = CloudRows.PatientById(patientId);
                 return Cloud.PatientMetadatas.Find(m => m.Guid == id && CloudRows.IsOf(m.PatientId, m.PatientGuid, p))

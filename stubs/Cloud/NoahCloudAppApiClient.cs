@@ -33,8 +33,8 @@ namespace Noah.Cloud.App.ApiClient
 
         public async Task<Patient> PatientsGetByMetadataAsync(string context, string name, string value, IEnumerable<PatientFieldGroup> excludeFields)
         {
-            var m = Cloud.PatientMetadatas.Where(x => x.Context == context && x.Name == name && x.MetadataValue == value);
-            return Cloud.Patients.Find(p => m.Any(x => CloudRows.IsOf(x.PatientId, x.PatientGuid, p)))
+            var matches = Cloud.PatientMetadatas.Where(x => x.Context == context && x.Name == name && x.MetadataValue == value);
+            return Cloud.Patients.Find(p => matches.Any(x => CloudRows.IsOf(x.PatientId, x.PatientGuid, p)))
                 ?? throw ApiException.NotFound(nameof(Patient), context + "/" + name + "=" + value);
         }
 
@@ -47,8 +47,8 @@ namespace Noah.Cloud.App.ApiClient
 
         public async Task<PagedCollectionOfPatient> PatientsGetListByManufacturerCodeAndIdentificationAsync(int manufacturerCode, string identification, int skip, int take)
         {
-            var ids = Cloud.PatientIdentifications.Where(i => i.ManufacturerCode == manufacturerCode && i.Identification == identification);
-            return Table<Patient>.Page<PagedCollectionOfPatient>(Cloud.Patients.Where(p => ids.Any(i => CloudRows.IsOf(i.PatientId, i.PatientGuid, p))), skip, take);
+            var identifications = Cloud.PatientIdentifications.Where(i => i.ManufacturerCode == manufacturerCode && i.Identification == identification);
+            return Table<Patient>.Page<PagedCollectionOfPatient>(Cloud.Patients.Where(p => identifications.Any(i => CloudRows.IsOf(i.PatientId, i.PatientGuid, p))), skip, take);
         }
 
         public async Task<Patient> PatientsPostCreateAsync(CreatePatientRequest createPatient, string x_Correlation_ID)

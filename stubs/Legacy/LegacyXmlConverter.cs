@@ -19,7 +19,7 @@ namespace NoahServerLib881
         public static byte[] FromXml(short dataType, XDocument doc, short toFmt)
         {
             var root = doc.Root;
-            if (root?.Name.LocalName != "LegacyData" || (short)(int)root.Attribute("DataFmt") != toFmt)
+            if (root?.Name.LocalName != "LegacyData" || (int)root.Attribute("DataFmt") != toFmt)
                 throw new NotSupportedException($"No conversion of data type {dataType} to format {toFmt}.");
             return Convert.FromBase64String(root.Value);
         }
