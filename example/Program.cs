@@ -27,7 +27,7 @@ namespace Example
                 {
                     int patientId = callbacks.PutNoah4Patient(new Noah4Patient { FirstName = first, LastName = last, PatientNo = no, BirthDate = new DateTime(1970, 5, 1) });
                     var session = callbacks.GetPutNoah4Session(new Noah4Session { PatientID = patientId, SessionDate = DateTime.Today });
-                    var action = callbacks.PutNoah4Action(new Noah4Action { PatientID = patientId, SessionID = session.SessionID, ModuleID = 1, DataTypeCode = 1, DataFmtStd = 500, Description = "Audiogram", ActionDate = DateTime.Now, PublicData = Encoding.UTF8.GetBytes(audiogram) });
+                    callbacks.PutNoah4Action(new Noah4Action { PatientID = patientId, SessionID = session.SessionID, ModuleID = 1, DataTypeCode = 1, DataFmtStd = 500, Description = "Audiogram", ActionDate = DateTime.Now, PublicData = Encoding.UTF8.GetBytes(audiogram) });
 
                     var patient = callbacks.GetNoah4Patient(patientId);
                     Console.WriteLine($"Patient {patient.PatientID}: {patient.FirstName} {patient.LastName} ({patient.PatientNo})");

@@ -29,7 +29,7 @@ namespace NoahDatabaseCoreCloud.Tests
             Assert.Single(own);
             Assert.Equal(own[0].Guid.Guid, first.EventSubscriptionGuid);
             Assert.Equal(first.EventSubscriptionGuid, second.EventSubscriptionGuid);
-            Assert.Equal(8, own[0].IncludedEventTypes.Count);
+            Assert.Equal(NoahServerProxy.SubscriptionsApi.EventTypes.Count, own[0].IncludedEventTypes.Count);
             Assert.Same(second, CloudDataManager.Current);
         }
     }

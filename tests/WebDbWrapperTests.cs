@@ -79,14 +79,14 @@ namespace NoahDatabaseCoreCloud.Tests
             db.PutNoah4Action(action);
             Assert.Equal("changed", db.GetNoah4ActionsForSession(session.SessionID).Single().Description);
 
-            var xml = db.PutNoah4Action(new Noah4Action { PatientID = action.PatientID, SessionID = session.SessionID, ModuleID = 1, DataTypeCode = 1, DataFmtStd = 500, PublicData = Encoding.UTF8.GetBytes("<a/>") });
+            var xml = db.PutNoah4Action(new Noah4Action { PatientID = action.PatientID, SessionID = session.SessionID, ModuleID = 1, DataTypeCode = 1, DataFmtStd = Helpers.PublicDataConverter.XmlDataFmt, PublicData = Encoding.UTF8.GetBytes("<a/>") });
             Assert.Contains(db.GetNoah4ActionsForSession(session.SessionID), a => a.ActionID == xml.ActionID);
-            Assert.Equal("a", PublicDataConverterRoot(db.GetNoah4ActionFromID(xml.ActionID).PublicData));
+            Assert.Equal("a", XmlRootName(db.GetNoah4ActionFromID(xml.ActionID).PublicData));
             Assert.Equal(101, db.GetNoah4ActionFromID(int.MaxValue).DataTypeCode);
             Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => db.PutNoah4Action(new Noah4Action { PatientID = action.PatientID, SessionID = session.SessionID, DataTypeCode = 77, DataFmtStd = 1, PublicData = new byte[1] }));
         }
 
-        private static string PublicDataConverterRoot(byte[] data)
+        private static string XmlRootName(byte[] data)
         {
             return Helpers.PublicDataConverter.GetXDocument(data).Root.Name.LocalName;
         }

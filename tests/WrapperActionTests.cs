@@ -16,7 +16,7 @@ namespace NoahDatabaseCoreCloud.Tests
         /// <summary>A legacy id far beyond the ones the cloud hands out.</summary>
         private static int UnknownId() => Random.Shared.Next(100_000_000, 1_000_000_000);
 
-        private static CreateActionLegacyRequest NewAction(Session s, int dataType, int module = 1)
+        private static CreateActionLegacyRequest NewActionRequest(Session s, int dataType, int module = 1)
             => new CreateActionLegacyRequest { PatientId = s.PatientId, SessionId = s.ID.Value, Data_Type = dataType, Module_Id = module, Module_Group = module };
 
         [Fact]
@@ -46,8 +46,8 @@ namespace NoahDatabaseCoreCloud.Tests
             var session = await TestCloud.NewSessionAsync(manager);
             var other = await api.PatientSessionsLegacyPostCreateAsync(session.PatientId, new CreateSessionLegacyRequest { SessionDate = DateTime.Today }, null);
             int module = UnknownId();
-            var audiogram = await api.ActionsPostCreateLegacyAsync(NewAction(session, 1, module), null);
-            var fitting = await api.ActionsPostCreateLegacyAsync(NewAction(other, 4), null);
+            var audiogram = await api.ActionsPostCreateLegacyAsync(NewActionRequest(session, 1, module), null);
+            var fitting = await api.ActionsPostCreateLegacyAsync(NewActionRequest(other, 4), null);
 
             Assert.Equal(audiogram.Guid, Assert.Single((await api.ActionsForLegacyPatientAndDataTypesGetPagedAsync(session.PatientId, 0, 9, new[] { 1 })).Data).Guid);
             var second = await api.ActionsForLegacyPatientAndDataTypesGetPagedAsync(session.PatientId, 1, 1, new int[0]);
@@ -119,7 +119,7 @@ namespace NoahDatabaseCoreCloud.Tests
         {
             using var manager = TestCloud.NewManager();
             var api = manager.ApiClient;
-            var action = await api.CreateActionLegacyAsync(NewAction(await TestCloud.NewSessionAsync(manager), 5));
+            var action = await api.CreateActionLegacyAsync(NewActionRequest(await TestCloud.NewSessionAsync(manager), 5));
             int id = (int)action.ID.Value;
             Assert.Equal(id, (await api.GetActionAsync(action.Guid)).ID);
             Assert.Equal(action.Guid, (await api.GetActionLegacyAsync(id)).Guid);
@@ -153,8 +153,8 @@ namespace NoahDatabaseCoreCloud.Tests
             var api = manager.ApiClient;
             var session = await TestCloud.NewSessionAsync(manager);
             int module = UnknownId();
-            var action = await api.CreateActionLegacyAsync(NewAction(session, 6, module));
-            await api.CreateActionLegacyAsync(NewAction(session, 2));
+            var action = await api.CreateActionLegacyAsync(NewActionRequest(session, 6, module));
+            await api.CreateActionLegacyAsync(NewActionRequest(session, 2));
 
             Assert.Equal(action.Guid, Assert.Single((await api.GetActionsForPatientAsync(session.PatientId, dataTypes: new[] { 6 })).Data).Guid);
             Assert.Equal(2, (await api.GetActionsForSessionAsync(session.ID.Value)).TotalCount);
@@ -204,7 +204,7 @@ namespace NoahDatabaseCoreCloud.Tests
             var api = manager.ApiClient;
             var session = await TestCloud.NewSessionAsync(manager);
 
-            var ids = await api.ImportActionsAsync(new CreateImportActionsLegacyRequest { Actions = { NewAction(session, 1), NewAction(session, 4) } }, null);
+            var ids = await api.ImportActionsAsync(new CreateImportActionsLegacyRequest { Actions = { NewActionRequest(session, 1), NewActionRequest(session, 4) } }, null);
             var stored = (await api.ActionsForSessionByLegacySessionIdGetPagedAsync(session.ID.Value, 0, 9)).Data.Select(a => a.Guid.ToString());
             Assert.Equal(ids.OrderBy(i => i), stored.OrderBy(i => i));
 

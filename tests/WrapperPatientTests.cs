@@ -11,10 +11,10 @@ namespace NoahDatabaseCoreCloud.Tests
 {
     public sealed class WrapperPatientTests : IDisposable
     {
-        private readonly CloudDataManager m = TestCloud.NewManager();
-        private ApiClientWrapper api => m.ApiClient;
+        private readonly CloudDataManager manager = TestCloud.NewManager();
+        private ApiClientWrapper api => manager.ApiClient;
 
-        public void Dispose() => m.Dispose();
+        public void Dispose() => manager.Dispose();
 
         private static string Unique() => Guid.NewGuid().ToString("N");
 
@@ -75,7 +75,7 @@ namespace NoahDatabaseCoreCloud.Tests
         [Fact]
         public async Task MergeMovesSessionsToTheDestinationAndRemovesThePatient()
         {
-            var session = await TestCloud.NewSessionAsync(m);
+            var session = await TestCloud.NewSessionAsync(manager);
             Guid source = session.PatientGuid;
             var dst = await NewPatient();
 
@@ -88,7 +88,7 @@ namespace NoahDatabaseCoreCloud.Tests
         [Fact]
         public async Task SessionIsFoundByLegacyIdByIdAndByPatientUntilDeleted()
         {
-            var s = await TestCloud.NewSessionAsync(m);
+            var s = await TestCloud.NewSessionAsync(manager);
             Assert.Equal(s.Guid, (await api.PatientSessionsGetByLegacySessionIdOnlyAsync(s.ID.Value)).Guid);
             Assert.Equal(s.ID, (await api.PatientSessionsGetByIdOnlyAsync(s.Guid)).ID);
             Assert.Equal(s.Guid, Assert.Single((await api.PatientSessionsLegacyGetPagedAsync(s.PatientId, 0, 10)).Data).Guid);
@@ -187,9 +187,9 @@ namespace NoahDatabaseCoreCloud.Tests
         [Fact]
         public async Task WsiQueryAnswersTheBackEndPatientsActionsOfTheDataType()
         {
-            var s = await TestCloud.NewSessionAsync(m);
-            var audiogram = await TestCloud.NewActionAsync(m, s, 1);
-            await TestCloud.NewActionAsync(m, s, 3);
+            var s = await TestCloud.NewSessionAsync(manager);
+            var audiogram = await TestCloud.NewActionAsync(manager, s, 1);
+            await TestCloud.NewActionAsync(manager, s, 3);
             var bes = Unique();
             var wsi = PatientMetadataKeys.WSI;
             await api.PatientMetadatasPostCreateAsync(s.PatientGuid, new CreatePatientMetadataRequest { Context = wsi.Context, Name = wsi.Names.BackEndSystemPatientId, MetadataValue = bes }, null);
